@@ -80,7 +80,9 @@ namespace FavCommonData
                 LoadLongNamesHash();
             }
 
-            string Key = System.IO.Path.GetDirectoryName(Filename).Replace(SystemData.ApplicationDataPath, "");
+            // Compared in the '\\' form the table holds, whatever separator the host's paths use.
+            char Separator = System.IO.Path.DirectorySeparatorChar;
+            string Key = System.IO.Path.GetDirectoryName(Filename).Replace(Separator, '\\').Replace(SystemData.ApplicationDataPath.Replace(Separator, '\\'), "");
             if (LongNamesHash.ContainsValue(Key))
             {
                 foreach (System.Collections.DictionaryEntry Entry in LongNamesHash)

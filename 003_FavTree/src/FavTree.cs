@@ -539,7 +539,7 @@ namespace FavTree
 					else
 						return Color.Black;
 
-				case FavNodeType.Page:
+				case FavNodeType.InternetShortcutHttp:
 					FavTreeNodeData InetFileNodeData = (FavTreeNodeData)Node.Tag;
 					InternetShortcutData ISD = (InternetShortcutData)(InetFileNodeData.SpecificData);
 					if (ISD != null && ISD.AutoWatch)
@@ -579,7 +579,7 @@ namespace FavTree
 								return true;
 						}
 						break;
-					case FavNodeType.Page:
+					case FavNodeType.InternetShortcutHttp:
 						{
 							InternetShortcutData ISD = (InternetShortcutData)ChildData.SpecificData;
 							if (ISD != null && ISD.AutoWatch && ChildData.WasChanged())
@@ -1184,10 +1184,10 @@ namespace FavTree
 			if (TargetNode != null)
 			{
 				// - nodes:
-				if (((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.Page ||
-					((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.FTPFile ||
-					((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.LocalFile ||
-					((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.OtherFile)
+				if (((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.InternetShortcutHttp ||
+					((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.InternetShortcutFpt ||
+					((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.LocalShortcutFile ||
+					((FavTreeNodeData)TargetNode.Tag).NodeType == FavNodeType.Unknown)
 				{
 					DropToParent = TargetNode.Parent;
 					if ((MousePos.Y - TargetNode.Bounds.Top) < (TargetNode.Bounds.Height / 2))

@@ -67,11 +67,11 @@ namespace FavUIControl
 			m_FavoriteSyncronizer.PropertiesChanged += new FavTreeDataSyncronizer.PropertiesChangedHandler(OnPropertiesChanged);
 			m_FavoriteSyncronizer.HitoryChanged += new FavTreeDataSyncronizer.HistoryChangedEventHandler(OnHistoryChanged);
 
-			LocalOpenToolStripMenuItem.Tag				= FavTree.FavTree.FavButtonTypes.FavBnt_Open;
-			LocalShortcutPropertiesToolStripMenuItem.Tag= FavTree.FavTree.FavButtonTypes.FavBnt_Properties;
+			LocalOpenToolStripMenuItem.Tag				= FavTree.FavTree.FavButtonTypes.Open;
+			LocalShortcutPropertiesToolStripMenuItem.Tag= FavTree.FavTree.FavButtonTypes.Propertires;
 
-			InternetShortcutOpenStripMenuItem.Tag		= FavTree.FavTree.FavButtonTypes.FavBnt_Open;
-			InternetShortcutPropertiesToolStripMenuItem.Tag = FavTree.FavTree.FavButtonTypes.FavBnt_Properties;
+			InternetShortcutOpenStripMenuItem.Tag		= FavTree.FavTree.FavButtonTypes.Open;
+			InternetShortcutPropertiesToolStripMenuItem.Tag = FavTree.FavTree.FavButtonTypes.Propertires;
 
 			SetMenusLevel(this.FavoritesTree.Nodes);
 			FavoritesTree.NodeRenamed+=new FavTree.FavTree.RenameEventHandler(OnNodeRenamed);
@@ -152,7 +152,7 @@ namespace FavUIControl
 			FavTreeNodeData	Store = FavNode.Tag as FavTreeNodeData;
 			switch( Store.NodeType )
 			{
-			case FavNodeType.FavType_Folder:
+			case FavNodeType.Folder:
 				// Only the root folder named "Links" gets a menu limited to "Create Folder";
 				// rename and delete are not offered for it.
 				if (FavNode.Parent==null && FavNode.Text == "Links")
@@ -169,12 +169,12 @@ namespace FavUIControl
 					FavNode.ContextMenuStrip = FolderMenuStrip;
 				}
 				break;
-			case FavNodeType.FavType_InternetPage:
+			case FavNodeType.InternetShortcutHttp:
 				FavNode.ContextMenuStrip = CreateNodeMenu(FavNode);
 				break;
-			case FavNodeType.FavType_LocalFile:
-			case FavNodeType.FavType_LocalFolder:
-			case FavNodeType.FavType_LocalPage:
+			case FavNodeType.LocalShortcutFile:
+			case FavNodeType.LocalShortcutFolder:
+			case FavNodeType.InternetShortcutFpt:
 				FavNode.ContextMenuStrip = LocalShortcutMenuStrip;
 				break;
 			}
@@ -202,9 +202,9 @@ namespace FavUIControl
 			ToolStripMenuItem		CreateFolderMenuItem = new ToolStripMenuItem("Create Folder", null, new EventHandler(OnCreateFolder));
 			ContextMenuStrip		Menu = null;
 
-			OpenMenuItem.Tag		= FavTree.FavTree.FavButtonTypes.FavBnt_Open;
-			AutowatchMenuItem.Tag	= FavTree.FavTree.FavButtonTypes.FavBnt_Autowatch;
-			DeautowatchMenuItem.Tag = FavTree.FavTree.FavButtonTypes.FavBnt_Deautowatch;
+			OpenMenuItem.Tag		= FavTree.FavTree.FavButtonTypes.Open;
+			AutowatchMenuItem.Tag	= FavTree.FavTree.FavButtonTypes.AutowatchPage;
+			DeautowatchMenuItem.Tag = FavTree.FavTree.FavButtonTypes.DontAutowatchPage;
 			Menu = new ContextMenuStrip();
 			Menu.Size = InternetShortcutMenuStrip.Size;
 			// The menu shows either the start-tracking or the stop-tracking item, never both, and
@@ -231,7 +231,7 @@ namespace FavUIControl
 			FavTreeNodeData			Store = FavoritesTree.SelectedNode.Tag as FavTreeNodeData;
 			switch( Store.NodeType )
 			{
-			case FavNodeType.FavType_LocalFile:
+			case FavNodeType.LocalShortcutFile:
 				{
 					// Local file nodes map to a ".lnk" file and local folder nodes to a ".url"
 					// file, at the node's tree path under the user's Favorites folder.
@@ -241,11 +241,11 @@ namespace FavUIControl
 				}
 
 				break;
-			case FavNodeType.FavType_InternetPage:
-			case FavNodeType.FavType_LocalPage:
+			case FavNodeType.InternetShortcutHttp:
+			case FavNodeType.InternetShortcutFpt:
 				OpenWebPage(Store.URL);
 				break;
-			case FavNodeType.FavType_LocalFolder:
+			case FavNodeType.LocalShortcutFolder:
 				string PathToFolder = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
 										+ "\\" + FavoritesTree.SelectedNode.FullPath + ".url";
 				OpenWebPage(PathToFolder);
@@ -341,18 +341,18 @@ namespace FavUIControl
 			FavTreeNodeData			Store = FavoritesTree.SelectedNode.Tag as FavTreeNodeData;
 			switch( Store.NodeType )
 			{
-			case FavNodeType.FavType_LocalFile:
+			case FavNodeType.LocalShortcutFile:
 				ObjectPath = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
 										+ "\\" + FavoritesTree.SelectedNode.FullPath + ".lnk";
 				NativeCallsHelper.ShellExecute( Handle, "properties", ObjectPath, null, null, NativeCallsHelper.SW_SHOWNORMAL );
 				break;
-			case FavNodeType.FavType_LocalFolder:
-			case FavNodeType.FavType_LocalPage:
+			case FavNodeType.LocalShortcutFolder:
+			case FavNodeType.InternetShortcutFpt:
 				ObjectPath = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
 									+ "\\" + FavoritesTree.SelectedNode.FullPath + ".url";
 				NativeCallsHelper.ShellExecute( Handle, "properties", ObjectPath, null, null, NativeCallsHelper.SW_SHOWNORMAL );
 				break;
-			case FavNodeType.FavType_InternetPage:
+			case FavNodeType.InternetShortcutHttp:
 				{
 					//Shows the 'Properties' dialog
 					InternetPageProp frm = new InternetPageProp(FavoritesTree.SelectedNode);
@@ -410,7 +410,7 @@ namespace FavUIControl
 			FavTreeNodeData Store = FavoritesTree.SelectedNode.Tag as FavTreeNodeData;
 
 			string WarningText = "Are you sure want to send '" + Node.Text + "' to Recycle Bin?";
-			if ( Store.NodeType == FavNodeType.FavType_Folder )
+			if ( Store.NodeType == FavNodeType.Folder )
 			{
 				WarningText = "Are you sure want to send '" + Node.Text + "' and all its content to Recycle Bin?";
 			}
@@ -480,7 +480,7 @@ namespace FavUIControl
 		{
 			string PathToFavDir = Environment.GetFolderPath( Environment.SpecialFolder.Favorites );
 			FavTreeNodeData	Store = FavoritesTree.SelectedNode.Tag as FavTreeNodeData;
-			if ( Store.NodeType == FavNodeType.FavType_Folder )
+			if ( Store.NodeType == FavNodeType.Folder )
 			{
 				// A new folder goes inside a selected folder, or beside a selected non-folder; at
 				// root level it goes in the Favorites root.
@@ -563,7 +563,7 @@ namespace FavUIControl
 		private void FillSyntheticFeedsListLevel(TreeNode Node)
 		{
 			FavTreeNodeData	Store = Node.Tag as FavTreeNodeData;
-			if ( Store.NodeType == FavNodeType.FavType_InternetPage )
+			if ( Store.NodeType == FavNodeType.InternetShortcutHttp )
 			{
 				InternetShortcutData Inet = Store.SpecificData as InternetShortcutData;
 				if ( Inet.AutoWatch )
@@ -580,7 +580,7 @@ namespace FavUIControl
 			}
 		
 			// Only folders are descended into; nodes of any other type end the recursion.
-			if ( Store.NodeType == FavNodeType.FavType_Folder )
+			if ( Store.NodeType == FavNodeType.Folder )
 			{
 				foreach(TreeNode FavNode in Node.Nodes)
 				{
@@ -621,7 +621,7 @@ namespace FavUIControl
 		private void ClearAlertsLevel(TreeNode Node)
 		{
 			FavTreeNodeData	Store = Node.Tag as FavTreeNodeData;
-			if ( Store.NodeType == FavNodeType.FavType_InternetPage )
+			if ( Store.NodeType == FavNodeType.InternetShortcutHttp )
 			{
 				InternetShortcutData Inet = Store.SpecificData as InternetShortcutData;
 				if ( Inet.Alerted )
@@ -666,7 +666,7 @@ namespace FavUIControl
 			}
 
 
-			if ( Store.NodeType == FavNodeType.FavType_Folder )
+			if ( Store.NodeType == FavNodeType.Folder )
 			{
 				foreach(TreeNode FavNode in Node.Nodes)
 				{
@@ -805,7 +805,7 @@ namespace FavUIControl
 			{
 				ExistingNode = new TreeNode( dlg.TargetTitle );
 				FavTreeNodeData NodeStore = new FavTreeNodeData();
-				NodeStore.NodeType = FavNodeType.FavType_InternetPage;
+				NodeStore.NodeType = FavNodeType.InternetShortcutHttp;
 				NodeStore.URL = PageURL;
 				// A new node is ordered after all its current siblings.
 				NodeStore.Order = Collection.Count + 1;
@@ -845,13 +845,13 @@ namespace FavUIControl
 			foreach( TreeNode FavNode in ParentCol )
 			{
 				FavTreeNodeData NodeStore = FavNode.Tag as FavTreeNodeData;
-				if ( NodeStore.NodeType == FavNodeType.FavType_InternetPage 
+				if ( NodeStore.NodeType == FavNodeType.InternetShortcutHttp 
 					 && NodeStore.URL == PageAddress )
 				{
 					return FavNode;
 				}
 
-				if( NodeStore.NodeType == FavNodeType.FavType_Folder )
+				if( NodeStore.NodeType == FavNodeType.Folder )
 				{
 					TreeNode InternalNode = LookForExistingNodeByAddress(FavNode.Nodes, PageAddress);
 					if ( null != InternalNode )
@@ -929,13 +929,13 @@ namespace FavUIControl
 				FavTreeNodeData Store = Node.Tag as FavTreeNodeData;
 				switch( Store.NodeType )
 				{
-					case FavNodeType.FavType_Folder:
+					case FavNodeType.Folder:
 						if ( CheckForNewsLevel(Node.Nodes) )
 						{
 							return true;
 						}
 						break;
-					case FavNodeType.FavType_InternetPage:
+					case FavNodeType.InternetShortcutHttp:
 						{
 							InternetShortcutData Inet = Store.SpecificData as InternetShortcutData;
 							if ( null == Inet )

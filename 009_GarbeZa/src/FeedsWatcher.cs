@@ -72,15 +72,15 @@ namespace GarbeZa
                 case WatchSchedulingTypes.Periodically:
                     switch( ISD.Scheduling.PeriodicallyPeriod )
                     {
-                        case PeriodicallyPeriods.TimeSpan_05_Minutes:
+                        case PeriodicallyPeriods._5_min:
                             CheckInterval = new TimeSpan( 0, 5, 0 );
                             break;
 
-                        case PeriodicallyPeriods.TimeSpan_15_Minutes:
+                        case PeriodicallyPeriods._15_min:
                             CheckInterval = new TimeSpan( 0, 15, 0 );
                             break;
 
-                        case PeriodicallyPeriods.TimeSpan_30_Minutes:
+                        case PeriodicallyPeriods._30_min:
                             CheckInterval = new TimeSpan( 0, 30, 0 );
                             break;
 
@@ -127,9 +127,9 @@ namespace GarbeZa
     {
         public int Compare( WatchingItem x, WatchingItem y )
         {
-            // In SpecificPageWatching mode the named page always sorts first and is made due now.
+            // In SpecificPage mode the named page always sorts first and is made due now.
             // This comparer writes CheckTime, so sorting changes the items.
-            if( SpecialDebugSettings.GetInstance().ServiceMode == SpecialDebugSettings.StandAloneServiceMode.SpecificPageWatching )
+            if( SpecialDebugSettings.GetInstance().ServiceMode == SpecialDebugSettings.StandAloneServiceMode.SpecificPage )
             {
                 String sSpecificPage = SpecialDebugSettings.GetInstance().SpecificPage;
                 if( x.Node.Text == sSpecificPage && y.Node.Text == sSpecificPage )
@@ -317,7 +317,7 @@ namespace GarbeZa
         private void BuildWatchingListLevel( TreeNode Node )
         {
             FavTreeNodeData ND = Node.Tag as FavTreeNodeData;
-            if( ND.NodeType == FavNodeType.InternetShortcut )
+            if( ND.NodeType == FavNodeType.InternetShortcutHttp )
             {
                 InternetShortcutData ISD = ND.SpecificData as InternetShortcutData;
                 if( ISD.AutoWatch )
@@ -409,9 +409,9 @@ namespace GarbeZa
         {
             while( true )
             {
-                // While paused or in ImageUnprocessedPages mode, the loop only sleeps one second
+                // While paused or in Suspended mode, the loop only sleeps one second
                 // per pass.
-                if( ( Paused == false ) && ( ( SpecialDebugSettings.GetInstance().ServiceMode != SpecialDebugSettings.StandAloneServiceMode.ImageUnprocessedPages ) ) )
+                if( ( Paused == false ) && ( ( SpecialDebugSettings.GetInstance().ServiceMode != SpecialDebugSettings.StandAloneServiceMode.Suspended ) ) )
                 {
                     if( bReloadList == true )
                     {
@@ -440,7 +440,7 @@ namespace GarbeZa
                             // through PostponeToNextTry.
                             WatchingList[ 0 ].LastWatchTime = DateTime.Now;
 
-                            if( SpecialDebugSettings.GetInstance().ServiceMode == SpecialDebugSettings.StandAloneServiceMode.SpecificPageWatching )
+                            if( SpecialDebugSettings.GetInstance().ServiceMode == SpecialDebugSettings.StandAloneServiceMode.SpecificPage )
                             {
                                 MessageBox.Show( "Specific Page [" + WatchingList[ 0 ].Node.Text + "] check complete.", "Specail Debug Message", MessageBoxButtons.OK, MessageBoxIcon.Information );
                             }
@@ -457,7 +457,7 @@ namespace GarbeZa
                                 }
                                 NumCycles++;
 
-                                if( SpecialDebugSettings.GetInstance().ServiceMode == SpecialDebugSettings.StandAloneServiceMode.WatchingCycle )
+                                if( SpecialDebugSettings.GetInstance().ServiceMode == SpecialDebugSettings.StandAloneServiceMode.ConfirmCycle )
                                 {
                                     MessageBox.Show( "Watching Cycle #" + NumCycles.ToString() + " complete.", "Specail Debug Message", MessageBoxButtons.OK, MessageBoxIcon.Information );
                                 }
@@ -944,7 +944,7 @@ namespace GarbeZa
         private String GetNodePathByURLLevel( TreeNode Node, String sURL )
         {
             FavTreeNodeData ND = Node.Tag as FavTreeNodeData;
-            if( ND.NodeType == FavNodeType.InternetShortcut )
+            if( ND.NodeType == FavNodeType.InternetShortcutHttp )
             {
                 if( ND.URL == sURL )
                 {

@@ -1,0 +1,57 @@
+// Stand-in for Microsoft.mshtml, the interop assembly of the browser's HTML engine, which no
+// registry serves: the interfaces the project calls, with only the members it calls.
+namespace mshtml
+{
+    public interface IHTMLDocument3
+    {
+        IHTMLElement documentElement { get; }
+        IHTMLElement getElementById(string v);
+    }
+
+    public interface IHTMLElement
+    {
+        int offsetWidth { get; }
+        int offsetHeight { get; }
+        void click();
+    }
+
+    public interface IHTMLElement2
+    {
+        IHTMLCurrentStyle currentStyle { get; }
+        void doScroll(object component);
+        int scrollLeft { get; }
+        int scrollTop { get; }
+        int scrollWidth { get; }
+        int scrollHeight { get; }
+        IHTMLRect getBoundingClientRect();
+    }
+
+    public interface IHTMLCurrentStyle
+    {
+        string visibility { get; }
+        string display { get; }
+        string overflow { get; }
+    }
+
+    public interface IHTMLRect
+    {
+        int left { get; }
+        int top { get; }
+        int right { get; }
+        int bottom { get; }
+    }
+
+    public interface IHTMLDOMNode
+    {
+        IHTMLDOMNode removeChild(IHTMLDOMNode oldChild);
+    }
+
+    public interface IHTMLEventObj
+    {
+    }
+
+    public interface HTMLDocument
+    {
+        IHTMLElement activeElement { get; }
+    }
+}
