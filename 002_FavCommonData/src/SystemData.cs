@@ -41,6 +41,20 @@ namespace FavCommonData
         }
         public static string InternalFilesPath = GetInternalFilesPath();
         /// <summary>
+        /// The user's Favorites folder; where the system names none, the one in the user's profile,
+        /// where Windows keeps it.
+        /// </summary>
+        private static string GetFavoritesPath()
+        {
+            string Favorites = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Favorites);
+            if (Favorites == "")
+            {
+                return System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile) + "\\Favorites";
+            }
+            return Favorites;
+        }
+        public static string FavoritesPath = GetFavoritesPath();
+        /// <summary>
         /// HelpPath and BasicApplicationDataPath always use the roaming folder, whatever the
         /// Windows version.
         /// </summary>

@@ -235,7 +235,7 @@ namespace FavUIControl
 				{
 					// Local file nodes map to a ".lnk" file and local folder nodes to a ".url"
 					// file, at the node's tree path under the user's Favorites folder.
-					string PathToFile = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
+					string PathToFile = SystemData.FavoritesPath 
 										+ "\\" + FavoritesTree.SelectedNode.FullPath + ".lnk";
 					NativeCallsHelper.ShellExecute( Handle, "open", PathToFile, null, null, NativeCallsHelper.SW_SHOWNORMAL );
 				}
@@ -246,7 +246,7 @@ namespace FavUIControl
 				OpenWebPage(Store.URL);
 				break;
 			case FavNodeType.LocalShortcutFolder:
-				string PathToFolder = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
+				string PathToFolder = SystemData.FavoritesPath 
 										+ "\\" + FavoritesTree.SelectedNode.FullPath + ".url";
 				OpenWebPage(PathToFolder);
 				break;
@@ -342,13 +342,13 @@ namespace FavUIControl
 			switch( Store.NodeType )
 			{
 			case FavNodeType.LocalShortcutFile:
-				ObjectPath = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
+				ObjectPath = SystemData.FavoritesPath 
 										+ "\\" + FavoritesTree.SelectedNode.FullPath + ".lnk";
 				NativeCallsHelper.ShellExecute( Handle, "properties", ObjectPath, null, null, NativeCallsHelper.SW_SHOWNORMAL );
 				break;
 			case FavNodeType.LocalShortcutFolder:
 			case FavNodeType.InternetShortcutFpt:
-				ObjectPath = Environment.GetFolderPath( Environment.SpecialFolder.Favorites ) 
+				ObjectPath = SystemData.FavoritesPath 
 									+ "\\" + FavoritesTree.SelectedNode.FullPath + ".url";
 				NativeCallsHelper.ShellExecute( Handle, "properties", ObjectPath, null, null, NativeCallsHelper.SW_SHOWNORMAL );
 				break;
@@ -469,8 +469,10 @@ namespace FavUIControl
 				{
 					Controller.RunInNewTab( Address );
 				}
-				
-				Controller.RunInCurrentTab( Address );
+				else
+				{
+					Controller.RunInCurrentTab( Address );
+				}
 			}
 		}
 
@@ -478,7 +480,7 @@ namespace FavUIControl
 
 		private void OnCreateFolder(object sender, System.EventArgs e)
 		{
-			string PathToFavDir = Environment.GetFolderPath( Environment.SpecialFolder.Favorites );
+			string PathToFavDir = SystemData.FavoritesPath;
 			FavTreeNodeData	Store = FavoritesTree.SelectedNode.Tag as FavTreeNodeData;
 			if ( Store.NodeType == FavNodeType.Folder )
 			{

@@ -41,10 +41,10 @@ namespace GarbeZa
             {
                 case WatchSchedulingTypes.Weekly:
                     // Starts at 08:00 today and moves forward one day at a time until the
-                    // configured weekday, so at most six steps. WeeklyDay is cast by value onto
-                    // DayOfWeek, where Sunday is 0.
+                    // configured weekday, so at most six steps. WeeklyDays starts at Monday and
+                    // DayOfWeek at Sunday, so the value is shifted by one.
                     CheckTime = new DateTime( DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 8, 0, 0 );
-                    while( CheckTime.DayOfWeek != ( DayOfWeek )ISD.Scheduling.WeeklyDay )
+                    while( CheckTime.DayOfWeek != ( DayOfWeek )( ( ( int )ISD.Scheduling.WeeklyDay + 1 ) % 7 ) )
                     {
                         CheckTime = CheckTime.AddDays( 1 );
                     }

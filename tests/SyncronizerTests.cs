@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using FavCommonData;
+using FavDataSyncronizer;
+using Xunit;
+
+namespace Norvevo.Tests
+{
+    public class SyncronizerTests : IDisposable
+    {
+        private readonly string Favorites = TestData.Root + "Favorites-" + Guid.NewGuid().ToString("N");
+        private readonly FavTreeDataSyncronizer Syncronizer = new FavTreeDataSyncronizer();
+        private readonly TreeView Tree = new TreeView();
+
+        public SyncronizerTests()
+        {
+            Directory.CreateDirectory(Favorites + "/News");
+            File.WriteAllText(Favorites + "/News/Daily.url", "[DEFAULT]\r\nBASEURL=http://x/\r\n[InternetShortcut]\r\nURL=http://daily.example/\r\n");
+            File.WriteAllText(Favorites + "/Files.url", "[InternetShortcut]\r\nURL=ftp://files.example/pub/\r\n");
+            File.WriteAllText(Favorites + "/Notes.lnk", "");
+            File.WriteAllText(Favorites + "/desktop.ini", "");
+            SystemData.FavoritesPath = Favorites;
+            Syncronizer.SyncronizeTree(Tree);
+        }
+
+        public void Dispose()
+        {
+            Syncronizer.Dispose();
+        }
+
+        private static FavTreeNodeData Data(TreeNode node)
+        {
+            return (FavTreeNodeData)node.Tag;
+        }
+
+        [Fact]
+        public void FillsTheTreeFromTheFavoritesFolder()
+        {
+            Assert.Equal(3, Tree.Nodes.Count);
+            TreeNode news = Tree.Nodes[0];
+            Assert.Equal("News", news.Text);
+            Assert.Equal(FavNodeType.Folder, Data(news).NodeType);
+
+            TreeNode daily = news.Nodes[0];
+            Assert.Equal("Daily", daily.Text);
+            Assert.Equal(FavNodeType.InternetShortcutHttp, Data(daily).NodeType);
+            Assert.Equal("http://daily.example/", Data(daily).URL);
+            Assert.IsType<InternetShortcutData>(Data(daily).SpecificData);
+
+            TreeNode files = Tree.Nodes[1];
+            Assert.Equal(FavNodeType.InternetShortcutFpt, Data(files).NodeType);
+            Assert.Equal("ftp://files.example/pub/", Data(files).URL);
+            Assert.Equal(FavNodeType.LocalShortcutFile, Data(Tree.Nodes[2]).NodeType);
+        }
+
+        [Fact]
+        public void TreeChangesReachTheFiles()
+        {
+            TreeNode news = Tree.Nodes[0];
+            TreeNode daily = news.Nodes[0];
+
+            Syncronizer.NodeRenamed(daily, "Morning");
+            Assert.Equal("Morning", daily.Text);
+            Assert.True(File.Exists(Favorites + "/News/Morning.url"));
+            Assert.False(File.Exists(Favorites + "/News/Daily.url"));
+
+            news.Nodes.Remove(daily);
+            Tree.Nodes.Add(daily);
+            Syncronizer.NodeMoved(daily, news, null);
+            Assert.True(File.Exists(Favorites + "/Morning.url"));
+            Assert.False(File.Exists(Favorites + "/News/Morning.url"));
+
+            Tree.Nodes.Remove(news);
+            Syncronizer.NodeRemoved(news, null);
+            Assert.False(Directory.Exists(Favorites + "/News"));
+
+            TreeNode added = new TreeNode("Added");
+            FavTreeNodeData data = new FavTreeNodeData();
+            data.NodeType = FavNodeType.InternetShortcutHttp;
+            data.URL = "http://added.example/";
+            added.Tag = data;
+            Tree.Nodes.Add(added);
+            Syncronizer.NodeAdded(added);
+            Assert.Contains("URL=http://added.example/", File.ReadAllText(Favorites + "/Added.url"));
+
+            Syncronizer.NodeChanged(added, "http://changed.example/");
+            Assert.Contains("URL=http://changed.example/", File.ReadAllText(Favorites + "/Added.url"));
+        }
+    }
+}

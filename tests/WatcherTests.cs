@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using FavCommonData;
+using GarbeZa;
+using Xunit;
+
+namespace Norvevo.Tests
+{
+    public class WatcherTests
+    {
+        private static TreeNode TrackedPage(SchedulingData scheduling, DateTime lastCheck)
+        {
+            InternetShortcutData isd = new InternetShortcutData();
+            isd.AutoWatch = true;
+            isd.Scheduling = scheduling;
+            isd.LastCheck = lastCheck;
+            FavTreeNodeData data = new FavTreeNodeData();
+            data.NodeType = FavNodeType.InternetShortcutHttp;
+            data.SpecificData = isd;
+            TreeNode node = new TreeNode("page");
+            node.Tag = data;
+            return node;
+        }
+
+        private static SchedulingData Schedule(WatchSchedulingTypes type)
+        {
+            SchedulingData s = new SchedulingData();
+            s.WatchSchedulingType = type;
+            return s;
+        }
+
+        [Fact]
+        public void WeeklyScheduleIsDueOnItsOwnDay()
+        {
+            foreach (WeeklyDays day in Enum.GetValues(typeof(WeeklyDays)))
+            {
+                SchedulingData s = Schedule(WatchSchedulingTypes.Weekly);
+                s.WeeklyDay = day;
+                WatchingItem item = new WatchingItem(TrackedPage(s, DateTime.Now.AddDays(-8)));
+                Assert.Equal(day.ToString(), item.CheckTime.DayOfWeek.ToString().Substring(0, 3));
+                Assert.Equal(8, item.CheckTime.Hour);
+                Assert.InRange((item.CheckTime - DateTime.Today).TotalDays, 0, 7);
+                Assert.Equal(TimeSpan.FromDays(7), item.CheckInterval);
+            }
+        }
+
+        [Fact]
+        public void DailyAndPeriodicSchedulesFollowTheLastCheck()
+        {
+            SchedulingData daily = Schedule(WatchSchedulingTypes.Daily);
+            daily.DailyTime = DailyTimes._09_30;
+            WatchingItem item = new WatchingItem(TrackedPage(daily, DateTime.Today.AddDays(-1)));
+            Assert.Equal(DateTime.Today.AddHours(9.5), item.CheckTime);
+            // Already checked after today's slot: due at tomorrow's.
+            item = new WatchingItem(TrackedPage(daily, DateTime.Today.AddHours(10)));
+            Assert.Equal(DateTime.Today.AddDays(1).AddHours(9.5), item.CheckTime);
+
+            SchedulingData periodic = Schedule(WatchSchedulingTypes.Periodically);
+            periodic.PeriodicallyPeriod = PeriodicallyPeriods._2_hours;
+            DateTime lastCheck = DateTime.Now.AddMinutes(-30);
+            item = new WatchingItem(TrackedPage(periodic, lastCheck));
+            Assert.Equal(lastCheck.AddHours(2), item.CheckTime);
+            periodic.PeriodicallyPeriod = PeriodicallyPeriods._15_min;
+            item = new WatchingItem(TrackedPage(periodic, DateTime.Now.AddHours(-3)));
+            Assert.InRange(item.CheckTime, DateTime.Now.AddSeconds(-5), DateTime.Now);
+            Assert.Equal(TimeSpan.FromMinutes(15), item.CheckInterval);
+        }
+
+        [Fact]
+        public void NeverCheckedPageIsDueAtOnce()
+        {
+            SchedulingData weekly = Schedule(WatchSchedulingTypes.Weekly);
+            WatchingItem item = new WatchingItem(TrackedPage(weekly, InternetShortcutData.NeverTime));
+            Assert.InRange(item.CheckTime, DateTime.Now.AddSeconds(-5), DateTime.Now);
+        }
+
+        [Fact]
+        public void ComparerPutsChangedPagesLastThenEarliestThenMostOverdue()
+        {
+            SchedulingData s = Schedule(WatchSchedulingTypes.Periodically);
+            DateTime due = DateTime.Now.AddHours(1);
+            WatchingItem changed = new WatchingItem(TrackedPage(s, DateTime.Now)) { ChangesFound = true, CheckTime = due.AddHours(-5) };
+            WatchingItem later = new WatchingItem(TrackedPage(s, DateTime.Now)) { CheckTime = due.AddHours(1) };
+            WatchingItem overdue = new WatchingItem(TrackedPage(s, DateTime.Now)) { CheckTime = due, LastWatchTime = due.AddHours(-4), CheckInterval = TimeSpan.FromHours(1) };
+            WatchingItem recent = new WatchingItem(TrackedPage(s, DateTime.Now)) { CheckTime = due, LastWatchTime = due.AddHours(-2), CheckInterval = TimeSpan.FromHours(1) };
+
+            List<WatchingItem> list = new List<WatchingItem> { changed, later, recent, overdue };
+            list.Sort(new WatchingItemsComparer());
+            Assert.Equal(new[] { overdue, recent, later, changed }, list.ToArray());
+        }
+    }
+}
