@@ -11,7 +11,7 @@ namespace Norvevo.Tests
     {
         private readonly string Favorites = TestData.Root + "Favorites-" + Guid.NewGuid().ToString("N");
         private readonly FavTreeDataSyncronizer Syncronizer = new FavTreeDataSyncronizer();
-        private readonly TreeView Tree = new TreeView();
+        private readonly TreeView Tree = new FavTree.FavTree();
 
         public SyncronizerTests()
         {

@@ -242,7 +242,7 @@ namespace GarbeZa
         }
 
         /// <summary>
-        /// Closing the form ends ShowDialog, which lets the browser thread return.
+        /// Closing the form ends its message loop, which lets the browser thread return.
         /// </summary>
         public void Dispose()
         {
@@ -365,12 +365,13 @@ namespace GarbeZa
             WatchBrowser.ProgressChanged += new WebBrowserProgressChangedEventHandler( OnWatchProgressChanged );
             WatchBrowser.NewWindow += new CancelEventHandler( OnWatchBrowserNewWindow );
 
-            // Must come before ShowDialog, which blocks this thread until the form closes.
+            // Must come before Application.Run, which blocks this thread until the form closes.
             WatchBrowserInitEvent.Set();
 
             // Runs this thread's message loop. Browser events and Invoke calls are served here
-            // until the form closes.
-            HolderForm.ShowDialog();
+            // until the form closes. Not as a modal dialog, which would block input to the
+            // program's other windows where the window system keeps one modal state for all threads.
+            Application.Run( HolderForm );
         }
 
         /// <summary>

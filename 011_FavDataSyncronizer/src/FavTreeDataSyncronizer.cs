@@ -54,6 +54,8 @@ namespace FavDataSyncronizer
 			{
 				FillLevel(m_Tree.Nodes, SystemData.FavoritesPath);
 			}
+			// In the tree's own order (its node sorter), whichever order the runtime adds nodes in.
+			m_Tree.Sort();
 			m_Tree.EndUpdate();
 
 			if (Directory.Exists(SystemData.FavoritesPath))

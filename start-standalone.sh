@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Starts the standalone program (wnersa.exe) under Mono after laying the host state a Windows
+# install has: the Explorer registry key the licence check writes to, the browser's filter pages
+# in %APPDATA%\Whatsnewer\_InternalFiles, and a Favorites folder. Internet Explorer is the
+# stand-in from stubs/iexplore, which records the pages it is asked to open.
+set -eu
+here=$(cd "$(dirname "$0")" && pwd)
+[ -f "$here/build/wnersa.exe" ] || dotnet build "$here/Norvevo.slnx"
+mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/explorer"
+mkdir -p "$HOME/.config/Whatsnewer/_InternalFiles" "$HOME/Favorites"
+cp "$here"/008_NorvevoStandAlone/InternalFiles/*.htm "$HOME/.config/Whatsnewer/_InternalFiles/"
+cd "$here/build"
+PATH="$here/stubs/iexplore:$PATH" MONO_IOMAP=all exec mono wnersa.exe "$@"
