@@ -59,6 +59,14 @@ protected static extern int HtmlHelp(int caller, string file,
 	}
 
 	// Required by IObjectWithSite
+	// The browser hands in the band's site when it loads the band, and null when it unloads it.
+	public int SetSite(object pUnkSite)
+	{
+		BandObjectSite = pUnkSite as IInputObjectSite;
+		Explorer = (pUnkSite == null) ? null : BrowserServices.GetBrowser(pUnkSite) as SHDocVw.WebBrowser;
+		return 0;
+	}
+
 	public int GetSite(ref Guid guid, out IntPtr ppvSite)
 	{
 		// Query the browser for the requested interface
@@ -217,8 +225,8 @@ protected static extern int HtmlHelp(int caller, string file,
 	[ComUnregisterFunction]
 	public static void Unregister(Type type)
 	{
-		// Obtain the string form of the class ID
-		string guidString = type.GUID.ToString("B");
+		// Obtain the string form of the class ID, as Register wrote it
+		string guidString = type.GUID.ToString("B").ToUpper();
 		// Remove <HKLM>/../Toolbar/<guid>
 		Registry.LocalMachine.CreateSubKey(
 				"Software\\Microsoft\\Internet Explorer\\Toolbar\\").DeleteValue(guidString);

@@ -194,6 +194,35 @@ namespace FavNativeCallsHelper
         int TranslateAcceleratorIO(ref MSG msg);
     }
 
+    /// <summary>
+    /// A bar's site gives the browser it sits in through this service interface.
+    /// </summary>
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("6D5140C1-7436-11CE-8034-00AA006009FA")]
+    public interface IServiceProvider
+    {
+        void QueryService(ref Guid guidService, ref Guid riid, [MarshalAs(UnmanagedType.IUnknown)] out object ppvObject);
+    }
+
+    public static class BrowserServices
+    {
+        private static Guid SID_SWebBrowserApp = new Guid("0002DF05-0000-0000-C000-000000000046");
+        private static Guid IID_IWebBrowser2 = new Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E");
+
+        /// <summary>
+        /// The browser a bar's site belongs to: the site itself when it is the browser, else the
+        /// one its service provider gives.
+        /// </summary>
+        public static object GetBrowser(object Site)
+        {
+            IServiceProvider Provider = Site as IServiceProvider;
+            if (Provider == null)
+                return Site;
+            object Browser;
+            Provider.QueryService(ref SID_SWebBrowserApp, ref IID_IWebBrowser2, out Browser);
+            return Browser;
+        }
+    }
+
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("F1DB8392-7331-11D0-8C99-00A0C92DBFE8")]
     public interface IInputObjectSite
     {

@@ -30,9 +30,48 @@ namespace SHDocVw
         int HWND { get; }
         string FullName { get; }
         string LocationURL { get; }
+        string LocationName { get; }
         void ShowBrowserBar(ref object pvaClsid, ref object pvarShow, ref object pvarSize);
         void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers);
         event DWebBrowserEvents2_ProgressChangeEventHandler ProgressChange;
         event DWebBrowserEvents2_BeforeNavigate2EventHandler BeforeNavigate2;
+    }
+
+    /// <summary>
+    /// The browser as the plug-ins' host example gives it to them: it shows no pages, and
+    /// records every navigation it is asked for, with its flags, in Navigations.
+    /// </summary>
+    public class WebBrowserClass : WebBrowser
+    {
+        public readonly System.Collections.Generic.List<string> Navigations = new System.Collections.Generic.List<string>();
+        private string m_LocationURL = "about:blank";
+
+        public object Document { get { return null; } }
+        public tagREADYSTATE ReadyState { get { return tagREADYSTATE.READYSTATE_COMPLETE; } }
+        public int HWND { get { return 0; } }
+        public string FullName { get { return "C:\\Program Files\\Internet Explorer\\iexplore.exe"; } }
+        public string LocationURL { get { return m_LocationURL; } }
+        public string LocationName { get { return m_LocationURL; } }
+
+        public event DWebBrowserEvents2_ProgressChangeEventHandler ProgressChange;
+        public event DWebBrowserEvents2_BeforeNavigate2EventHandler BeforeNavigate2;
+
+        public void ShowBrowserBar(ref object pvaClsid, ref object pvarShow, ref object pvarSize)
+        {
+        }
+
+        public void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers)
+        {
+            bool Cancel = false;
+            if (BeforeNavigate2 != null)
+                BeforeNavigate2(this, ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers, ref Cancel);
+            if (Cancel)
+                return;
+            int NavigationFlags = (Flags == null) ? 0 : System.Convert.ToInt32(Flags);
+            Navigations.Add(URL + " flags=" + NavigationFlags);
+            System.Console.WriteLine("Navigate2 " + URL + " flags=" + NavigationFlags);
+            if ((NavigationFlags & (int)BrowserNavConstants.navOpenInNewTab) == 0)
+                m_LocationURL = URL.ToString();
+        }
     }
 }

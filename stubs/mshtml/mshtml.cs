@@ -54,4 +54,11 @@ namespace mshtml
     {
         IHTMLElement activeElement { get; }
     }
+
+    public delegate void HTMLWindowEvents2_onbeforeunloadEventHandler(IHTMLEventObj pEvtObj);
+
+    public interface HTMLWindowEvents2_Event
+    {
+        event HTMLWindowEvents2_onbeforeunloadEventHandler onbeforeunload;
+    }
 }
