@@ -10,7 +10,7 @@ namespace Norvevo.Tests
 {
     public class PanelTests
     {
-        private static void PumpUntil(Func<bool> done)
+        internal static void PumpUntil(Func<bool> done)
         {
             DateTime end = DateTime.Now.AddSeconds(15);
             while (!done() && DateTime.Now < end)

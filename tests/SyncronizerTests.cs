@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using FavCommonData;
 using FavDataSyncronizer;
+using FavUIControl;
 using Xunit;
 
 namespace Norvevo.Tests
@@ -15,11 +17,11 @@ namespace Norvevo.Tests
 
         public SyncronizerTests()
         {
-            Directory.CreateDirectory(Favorites + "/News");
-            File.WriteAllText(Favorites + "/News/Daily.url", "[DEFAULT]\r\nBASEURL=http://x/\r\n[InternetShortcut]\r\nURL=http://daily.example/\r\n");
-            File.WriteAllText(Favorites + "/Files.url", "[InternetShortcut]\r\nURL=ftp://files.example/pub/\r\n");
-            File.WriteAllText(Favorites + "/Notes.lnk", "");
-            File.WriteAllText(Favorites + "/desktop.ini", "");
+            Directory.CreateDirectory(Favorites + "\\News");
+            File.WriteAllText(Favorites + "\\News\\Daily.url", "[DEFAULT]\r\nBASEURL=http://x/\r\n[InternetShortcut]\r\nURL=http://daily.example/\r\n");
+            File.WriteAllText(Favorites + "\\Files.url", "[InternetShortcut]\r\nURL=ftp://files.example/pub/\r\n");
+            File.WriteAllText(Favorites + "\\Notes.lnk", "");
+            File.WriteAllText(Favorites + "\\desktop.ini", "");
             SystemData.FavoritesPath = Favorites;
             Syncronizer.SyncronizeTree(Tree);
         }
@@ -62,18 +64,18 @@ namespace Norvevo.Tests
 
             Syncronizer.NodeRenamed(daily, "Morning");
             Assert.Equal("Morning", daily.Text);
-            Assert.True(File.Exists(Favorites + "/News/Morning.url"));
-            Assert.False(File.Exists(Favorites + "/News/Daily.url"));
+            Assert.True(File.Exists(Favorites + "\\News\\Morning.url"));
+            Assert.False(File.Exists(Favorites + "\\News\\Daily.url"));
 
             news.Nodes.Remove(daily);
             Tree.Nodes.Add(daily);
             Syncronizer.NodeMoved(daily, news, null);
-            Assert.True(File.Exists(Favorites + "/Morning.url"));
-            Assert.False(File.Exists(Favorites + "/News/Morning.url"));
+            Assert.True(File.Exists(Favorites + "\\Morning.url"));
+            Assert.False(File.Exists(Favorites + "\\News\\Morning.url"));
 
             Tree.Nodes.Remove(news);
             Syncronizer.NodeRemoved(news, null);
-            Assert.False(Directory.Exists(Favorites + "/News"));
+            Assert.False(Directory.Exists(Favorites + "\\News"));
 
             TreeNode added = new TreeNode("Added");
             FavTreeNodeData data = new FavTreeNodeData();
@@ -82,10 +84,47 @@ namespace Norvevo.Tests
             added.Tag = data;
             Tree.Nodes.Add(added);
             Syncronizer.NodeAdded(added);
-            Assert.Contains("URL=http://added.example/", File.ReadAllText(Favorites + "/Added.url"));
+            Assert.Contains("URL=http://added.example/", File.ReadAllText(Favorites + "\\Added.url"));
 
             Syncronizer.NodeChanged(added, "http://changed.example/");
-            Assert.Contains("URL=http://changed.example/", File.ReadAllText(Favorites + "/Added.url"));
+            Assert.Contains("URL=http://changed.example/", File.ReadAllText(Favorites + "\\Added.url"));
+        }
+
+        [Fact]
+        public void ChangesOnDiskReachThePanel()
+        {
+            InternetShortcutData daily = new InternetShortcutData();
+            daily.AutoWatch = true;
+            daily.LastChange = daily.AlertedAt = DateTime.Now.AddMinutes(-10);
+            daily.Alerted = true;
+            daily.Save("News\\Daily");
+
+            Form host = new Form();
+            FavUiCtrl panel = new FavUiCtrl();
+            host.Controls.Add(panel);
+            host.Show();
+            try
+            {
+                TreeView tree = (TreeView)panel.Controls["FavoritesTree"];
+                ListView alerts = (ListView)panel.Controls["AlertsListView"];
+                Directory.CreateDirectory(Favorites + "\\News\\Created");
+                PanelTests.PumpUntil(() => tree.Nodes[0].Nodes.Count == 2);
+                Assert.Contains("Created", tree.Nodes[0].Nodes.Cast<TreeNode>().Select(node => node.Text));
+
+                ((ToolStrip)panel.Controls["toolStrip1"]).Items["HotListTbbtn"].PerformClick();
+                Assert.Equal("Daily", alerts.Items[0].Text);
+                // The helper object records the visit in History.dat.
+                HistoryData.AddVisit("http://daily.example/", false);
+                HistoryData.Save();
+                PanelTests.PumpUntil(() => alerts.Items.Count == 0);
+                Assert.Empty(alerts.Items);
+                daily.Load("News\\Daily");
+                Assert.False(daily.Alerted);
+            }
+            finally
+            {
+                host.Close();
+            }
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Norvevo.Tests
 {
     /// <summary>
     /// Points the program's data folder at a fresh temporary folder, once for the whole run, so
-    /// no test touches the user's own data.
+    /// no test touches the user's own data. It ends with a backslash, as the paths SystemData builds do.
     /// </summary>
     public static class TestData
     {
@@ -17,7 +17,7 @@ namespace Norvevo.Tests
 
         private static string Init()
         {
-            string root = Path.Combine(Path.GetTempPath(), "norvevo-tests-" + Guid.NewGuid().ToString("N")) + "/";
+            string root = Path.Combine(Path.GetTempPath(), "norvevo-tests-" + Guid.NewGuid().ToString("N")) + "\\";
             Directory.CreateDirectory(root);
             SystemData.ApplicationDataPath = root;
             return root;

@@ -39,7 +39,7 @@ namespace NorvevoBHO
                 // The tracked pages are those the program publishes; its changes are followed.
                 SyntheticFeedsList.Load();
                 Directory.CreateDirectory(SystemData.ApplicationDataPath);
-                SyntheticFeedsWatcher = new FileSystemWatcher(SystemData.ApplicationDataPath, "SyntheticFeeds.dat");
+                SyntheticFeedsWatcher = new FileSystemWatcher(SystemData.ApplicationDataPath.Replace('\\', Path.DirectorySeparatorChar), "SyntheticFeeds.dat");
                 SyntheticFeedsWatcher.Created += new FileSystemEventHandler(OnSyntheticFeedsChanged);
                 SyntheticFeedsWatcher.Changed += new FileSystemEventHandler(OnSyntheticFeedsChanged);
                 SyntheticFeedsWatcher.EnableRaisingEvents = true;

@@ -60,7 +60,7 @@ namespace FavDataSyncronizer
 
 			if (Directory.Exists(SystemData.FavoritesPath))
 			{
-				FavoritesWatcher = new FileSystemWatcher(SystemData.FavoritesPath);
+				FavoritesWatcher = new FileSystemWatcher(SystemData.FavoritesPath.Replace('\\', Path.DirectorySeparatorChar));
 				FavoritesWatcher.IncludeSubdirectories = true;
 				FavoritesWatcher.Created += new FileSystemEventHandler(OnFavoriteCreatedOrChanged);
 				FavoritesWatcher.Changed += new FileSystemEventHandler(OnFavoriteCreatedOrChanged);
@@ -70,7 +70,7 @@ namespace FavDataSyncronizer
 			}
 
 			Directory.CreateDirectory(SystemData.ApplicationDataPath);
-			DataWatcher = new FileSystemWatcher(SystemData.ApplicationDataPath);
+			DataWatcher = new FileSystemWatcher(SystemData.ApplicationDataPath.Replace('\\', Path.DirectorySeparatorChar));
 			DataWatcher.IncludeSubdirectories = true;
 			DataWatcher.Created += new FileSystemEventHandler(OnDataFileChanged);
 			DataWatcher.Changed += new FileSystemEventHandler(OnDataFileChanged);
