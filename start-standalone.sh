@@ -10,4 +10,7 @@ mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentver
 mkdir -p "$HOME/.config/Whatsnewer/_InternalFiles" "$HOME/Favorites"
 cp "$here"/008_NorvevoStandAlone/InternalFiles/*.htm "$HOME/.config/Whatsnewer/_InternalFiles/"
 cd "$here/build"
-PATH="$here/stubs/iexplore:$PATH" MONO_IOMAP=all exec mono wnersa.exe "$@"
+# Mono names every other Mono process after the runtime's file, so the program's single-instance
+# check sees the first program only where the runtime runs under a copy named wnersa.
+[ -x wnersa ] || { cp "$(readlink -f "$(command -v mono)")" wnersa.$$ && mv -f wnersa.$$ wnersa; }
+PATH="$here/stubs/iexplore:$PATH" MONO_IOMAP=all exec ./wnersa wnersa.exe "$@"
