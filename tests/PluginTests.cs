@@ -86,6 +86,8 @@ namespace Norvevo.Tests
         {
             string bhoKey = NorvevoBHO.NorvevoBHO.BHOKEYNAME + "\\{61796bcc-6158-4921-82bd-4ed2a22586d9}";
             NorvevoBHO.NorvevoBHO.RegisterBHO(typeof(NorvevoBHO.NorvevoBHO));
+            // Again, as a repair or a reinstall over an existing install does.
+            NorvevoBHO.NorvevoBHO.RegisterBHO(typeof(NorvevoBHO.NorvevoBHO));
             Assert.Equal(1, Registry.LocalMachine.OpenSubKey(bhoKey).GetValue("Alright"));
             NorvevoBHO.NorvevoBHO.UnregisterBHO(typeof(NorvevoBHO.NorvevoBHO));
             Assert.Null(Registry.LocalMachine.OpenSubKey(bhoKey));

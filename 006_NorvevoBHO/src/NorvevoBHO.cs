@@ -1216,7 +1216,7 @@ namespace NorvevoBHO
             // BHOKEYNAME.
             string guid = type.GUID.ToString("B");
 
-            RegistryKey key = registryKey.OpenSubKey(guid);
+            RegistryKey key = registryKey.OpenSubKey(guid, true);
             if (key == null)
                 key = registryKey.CreateSubKey(guid);
             key.SetValue("Alright", 1);
