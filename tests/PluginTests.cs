@@ -82,6 +82,16 @@ namespace Norvevo.Tests
         }
 
         [Fact]
+        public void ToolbarAsksTheBrowserForTheBar()
+        {
+            SHDocVw.WebBrowserClass browser = new SHDocVw.WebBrowserClass();
+            NorvevoDeskband.NorvevoBand toolbar = new NorvevoDeskband.NorvevoBand();
+            toolbar.SetSite(browser);
+            ((ToolStrip)toolbar.Controls["toolStrip1"]).Items["toolStripButton1"].PerformClick();
+            Assert.Equal(new[] { "{CE8B48CC-BFDC-4e2a-8A06-2E53F2D83407} show=True" }, browser.BrowserBars.ToArray());
+        }
+
+        [Fact]
         public void PluginsRegisterAndUnregisterThemselves()
         {
             string bhoKey = NorvevoBHO.NorvevoBHO.BHOKEYNAME + "\\{61796bcc-6158-4921-82bd-4ed2a22586d9}";

@@ -39,11 +39,13 @@ namespace SHDocVw
 
     /// <summary>
     /// The browser as the plug-ins' host example gives it to them: it shows no pages, and
-    /// records every navigation it is asked for, with its flags, in Navigations.
+    /// records every navigation it is asked for, with its flags, in Navigations, and every
+    /// explorer bar it is asked to show or hide, by CLSID, in BrowserBars.
     /// </summary>
     public class WebBrowserClass : WebBrowser
     {
         public readonly System.Collections.Generic.List<string> Navigations = new System.Collections.Generic.List<string>();
+        public readonly System.Collections.Generic.List<string> BrowserBars = new System.Collections.Generic.List<string>();
         private string m_LocationURL = "about:blank";
 
         public object Document { get { return null; } }
@@ -58,6 +60,8 @@ namespace SHDocVw
 
         public void ShowBrowserBar(ref object pvaClsid, ref object pvarShow, ref object pvarSize)
         {
+            BrowserBars.Add(pvaClsid + " show=" + pvarShow);
+            System.Console.WriteLine("ShowBrowserBar " + pvaClsid + " show=" + pvarShow);
         }
 
         public void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers)
