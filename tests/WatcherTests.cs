@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using FavCommonData;
+using FavDataSyncronizer;
 using GarbeZa;
 using Xunit;
 
@@ -88,6 +92,46 @@ namespace Norvevo.Tests
             List<WatchingItem> list = new List<WatchingItem> { changed, later, recent, overdue };
             list.Sort(new WatchingItemsComparer());
             Assert.Equal(new[] { overdue, recent, later, changed }, list.ToArray());
+        }
+
+        [Fact]
+        public void WatcherGoesThroughAWholePassOverADuePage()
+        {
+            // As the panel starts it: the synchronizer's tree, holding one tracked page never
+            // checked, so due now, and no unvisited history page to image first.
+            string favorites = TestData.Root + "WatchedFavorites";
+            Directory.CreateDirectory(favorites);
+            File.WriteAllText(favorites + "\\Watched.url", "[InternetShortcut]\r\nURL=http://watched.example/\r\n");
+            InternetShortcutData tracked = new InternetShortcutData();
+            tracked.AutoWatch = true;
+            tracked.Save("Watched");
+            File.Delete(TestData.Root + "History.dat");
+            SystemData.FavoritesPath = favorites;
+            FavTreeDataSyncronizer syncronizer = new FavTreeDataSyncronizer();
+            TreeView tree = new FavTree.FavTree();
+            syncronizer.SyncronizeTree(tree);
+
+            FeedsWatcher watcher = new FeedsWatcher();
+            watcher.WatchTree(tree, syncronizer);
+            try
+            {
+                // The browser here loads no page: the check gives up on the page after 60 s and
+                // ends the cycle, then waits 60 s more for the blank page before it trims the
+                // process's working set. An exception there ends the whole run.
+                FieldInfo cycles = typeof(FeedsWatcher).GetField("NumCycles", BindingFlags.NonPublic | BindingFlags.Instance);
+                DateTime end = DateTime.Now.AddSeconds(90);
+                while ((int)cycles.GetValue(watcher) == 0 && DateTime.Now < end)
+                    Thread.Sleep(500);
+                Assert.Equal(1, (int)cycles.GetValue(watcher));
+                Thread.Sleep(65000);
+                Thread loop = (Thread)typeof(FeedsWatcher).GetField("MainLoopThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
+                Assert.True(loop.IsAlive);
+            }
+            finally
+            {
+                watcher.Dispose();
+                syncronizer.Dispose();
+            }
         }
     }
 }
