@@ -13,4 +13,6 @@ cd "$here/build"
 # Mono names every other Mono process after the runtime's file, so the program's single-instance
 # check sees the first program only where the runtime runs under a copy named wnersa.
 [ -x wnersa ] || { cp "$(readlink -f "$(command -v mono)")" wnersa.$$ && mv -f wnersa.$$ wnersa; }
-PATH="$here/stubs/iexplore:$PATH" MONO_IOMAP=all exec ./wnersa wnersa.exe "$@"
+# The watcher's browser thread is a second UI thread; Mono's X input method crashes when two
+# threads set it up at once, so it is left off.
+PATH="$here/stubs/iexplore:$PATH" MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled exec ./wnersa wnersa.exe "$@"
