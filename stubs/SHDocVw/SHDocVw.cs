@@ -38,17 +38,19 @@ namespace SHDocVw
     }
 
     /// <summary>
-    /// The browser as the plug-ins' host example gives it to them: it shows no pages, and
-    /// records every navigation it is asked for, with its flags, in Navigations, and every
-    /// explorer bar it is asked to show or hide, by CLSID, in BrowserBars.
+    /// The browser as the plug-ins' host example gives it to them: it loads no pages, so its page
+    /// is an empty one (mshtml.HTMLDocumentClass), and it records every navigation it is asked
+    /// for, with its flags, in Navigations, and every explorer bar it is asked to show or hide, by
+    /// CLSID, in BrowserBars.
     /// </summary>
     public class WebBrowserClass : WebBrowser
     {
         public readonly System.Collections.Generic.List<string> Navigations = new System.Collections.Generic.List<string>();
         public readonly System.Collections.Generic.List<string> BrowserBars = new System.Collections.Generic.List<string>();
         private string m_LocationURL = "about:blank";
+        private readonly mshtml.HTMLDocumentClass m_Document = new mshtml.HTMLDocumentClass();
 
-        public object Document { get { return null; } }
+        public object Document { get { return m_Document; } }
         public tagREADYSTATE ReadyState { get { return tagREADYSTATE.READYSTATE_COMPLETE; } }
         public int HWND { get { return 0; } }
         public string FullName { get { return "C:\\Program Files\\Internet Explorer\\iexplore.exe"; } }

@@ -55,6 +55,20 @@ namespace mshtml
         IHTMLElement activeElement { get; }
     }
 
+    /// <summary>
+    /// The empty page that the stand-in browser in stubs/SHDocVw shows: it holds no elements.
+    /// </summary>
+    public class HTMLDocumentClass : IHTMLDocument3, HTMLDocument
+    {
+        public IHTMLElement documentElement { get { return null; } }
+        public IHTMLElement activeElement { get { return null; } }
+
+        public IHTMLElement getElementById(string v)
+        {
+            return null;
+        }
+    }
+
     public delegate void HTMLWindowEvents2_onbeforeunloadEventHandler(IHTMLEventObj pEvtObj);
 
     public interface HTMLWindowEvents2_Event
