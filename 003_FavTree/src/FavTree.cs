@@ -687,6 +687,24 @@ namespace FavTree
 			}
 		}
 
+		// Mono's TreeView scrolls the rows below a node that opens or closes, and then waits for
+		// the X expose event of that scroll, which the watcher's own message loop thread can take
+		// first, so the window freezes. Between BeginUpdate and EndUpdate it repaints instead;
+		// EndUpdate is posted, so it runs once the node has opened or closed.
+		protected override void OnBeforeExpand(TreeViewCancelEventArgs e)
+		{
+			BeginUpdate();
+			BeginInvoke(new MethodInvoker(EndUpdate));
+			base.OnBeforeExpand(e);
+		}
+
+		protected override void OnBeforeCollapse(TreeViewCancelEventArgs e)
+		{
+			BeginUpdate();
+			BeginInvoke(new MethodInvoker(EndUpdate));
+			base.OnBeforeCollapse(e);
+		}
+
 		protected override void WndProc(ref Message m)
 		{
 			switch (m.Msg)
