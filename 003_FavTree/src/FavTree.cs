@@ -258,13 +258,13 @@ namespace FavTree
 			FolRightBrushLocal.ResetTransform();
 			FolRightBrushLocal.TranslateTransform(ClientRectangle.Right - 6, e.Node.Bounds.Top);
 
-			Rectangle FolRightRect = new Rectangle(ClientRectangle.Right - 6, ClientRectangle.Top, 6, ClientRectangle.Height);
+			Rectangle FolRightRect = new Rectangle(ClientRectangle.Right - 6, FullNodeRect.Top, 6, FullNodeRect.Height);
 			e.Graphics.FillRectangle(FolRightBrushLocal, FolRightRect);
 
 			FolLeftBrushesLocal[e.Node.Level].ResetTransform();
 			FolLeftBrushesLocal[e.Node.Level].TranslateTransform(0, e.Node.Bounds.Top);
 
-			Rectangle FolLeftRect = new Rectangle(0, ClientRectangle.Top, (e.Node.Level + 1) * Indent, ClientRectangle.Height);
+			Rectangle FolLeftRect = new Rectangle(0, FullNodeRect.Top, (e.Node.Level + 1) * Indent, FullNodeRect.Height);
 			e.Graphics.FillRectangle(FolLeftBrushesLocal[e.Node.Level], FolLeftRect);
 
 			try
@@ -334,13 +334,13 @@ namespace FavTree
 				FolRightBrushLocal.ResetTransform();
 				FolRightBrushLocal.TranslateTransform(ClientRectangle.Right - 6, e.Node.Bounds.Top);
 
-				Rectangle FolRightRect = new Rectangle(ClientRectangle.Right - 6, ClientRectangle.Top, 6, ClientRectangle.Height);
+				Rectangle FolRightRect = new Rectangle(ClientRectangle.Right - 6, FullNodeRect.Top, 6, FullNodeRect.Height);
 				e.Graphics.FillRectangle(FolRightBrushLocal, FolRightRect);
 
 				FolLeftBrushesLocal[e.Node.Level].ResetTransform();
 				FolLeftBrushesLocal[e.Node.Level].TranslateTransform(0, e.Node.Bounds.Top);
 
-				Rectangle FolLeftRect = new Rectangle(0, ClientRectangle.Top, (e.Node.Level + 1) * Indent, ClientRectangle.Height);
+				Rectangle FolLeftRect = new Rectangle(0, FullNodeRect.Top, (e.Node.Level + 1) * Indent, FullNodeRect.Height);
 				e.Graphics.FillRectangle(FolLeftBrushesLocal[e.Node.Level], FolLeftRect);
 			}
 			else
