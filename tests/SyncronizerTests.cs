@@ -17,8 +17,10 @@ namespace Norvevo.Tests
 
         public SyncronizerTests()
         {
-            Directory.CreateDirectory(Favorites + "\\News");
-            File.WriteAllText(Favorites + "\\News\\Daily.url", "[DEFAULT]\r\nBASEURL=http://x/\r\n[InternetShortcut]\r\nURL=http://daily.example/\r\n");
+            // A folder that no other test's Favorites hold: the programs that other tests started
+            // go on watching the shared data folder.
+            Directory.CreateDirectory(Favorites + "\\Papers");
+            File.WriteAllText(Favorites + "\\Papers\\Daily.url", "[DEFAULT]\r\nBASEURL=http://x/\r\n[InternetShortcut]\r\nURL=http://daily.example/\r\n");
             File.WriteAllText(Favorites + "\\Files.url", "[InternetShortcut]\r\nURL=ftp://files.example/pub/\r\n");
             File.WriteAllText(Favorites + "\\Notes.lnk", "");
             File.WriteAllText(Favorites + "\\desktop.ini", "");
@@ -41,7 +43,7 @@ namespace Norvevo.Tests
         {
             Assert.Equal(3, Tree.Nodes.Count);
             TreeNode news = Tree.Nodes[0];
-            Assert.Equal("News", news.Text);
+            Assert.Equal("Papers", news.Text);
             Assert.Equal(FavNodeType.Folder, Data(news).NodeType);
 
             TreeNode daily = news.Nodes[0];
@@ -64,18 +66,18 @@ namespace Norvevo.Tests
 
             Syncronizer.NodeRenamed(daily, "Morning");
             Assert.Equal("Morning", daily.Text);
-            Assert.True(File.Exists(Favorites + "\\News\\Morning.url"));
-            Assert.False(File.Exists(Favorites + "\\News\\Daily.url"));
+            Assert.True(File.Exists(Favorites + "\\Papers\\Morning.url"));
+            Assert.False(File.Exists(Favorites + "\\Papers\\Daily.url"));
 
             news.Nodes.Remove(daily);
             Tree.Nodes.Add(daily);
             Syncronizer.NodeMoved(daily, news, null);
             Assert.True(File.Exists(Favorites + "\\Morning.url"));
-            Assert.False(File.Exists(Favorites + "\\News\\Morning.url"));
+            Assert.False(File.Exists(Favorites + "\\Papers\\Morning.url"));
 
             Tree.Nodes.Remove(news);
             Syncronizer.NodeRemoved(news, null);
-            Assert.False(Directory.Exists(Favorites + "\\News"));
+            Assert.False(Directory.Exists(Favorites + "\\Papers"));
 
             TreeNode added = new TreeNode("Added");
             FavTreeNodeData data = new FavTreeNodeData();
@@ -93,11 +95,14 @@ namespace Norvevo.Tests
         [Fact]
         public void ChangesOnDiskReachThePanel()
         {
+            // The panel runs the program's own synchronizer; a second one reading the same data
+            // files can hold one open just as the panel saves it, and Mono then refuses the save.
+            Syncronizer.Dispose();
             InternetShortcutData daily = new InternetShortcutData();
             daily.AutoWatch = true;
             daily.LastChange = daily.AlertedAt = DateTime.Now.AddMinutes(-10);
             daily.Alerted = true;
-            daily.Save("News\\Daily");
+            daily.Save("Papers\\Daily");
 
             Form host = new Form();
             FavUiCtrl panel = new FavUiCtrl();
@@ -107,9 +112,12 @@ namespace Norvevo.Tests
             {
                 TreeView tree = (TreeView)panel.Controls["FavoritesTree"];
                 ListView alerts = (ListView)panel.Controls["AlertsListView"];
-                Directory.CreateDirectory(Favorites + "\\News\\Created");
+                Directory.CreateDirectory(Favorites + "\\Papers\\Created");
                 PanelTests.PumpUntil(() => tree.Nodes[0].Nodes.Count == 2);
                 Assert.Contains("Created", tree.Nodes[0].Nodes.Cast<TreeNode>().Select(node => node.Text));
+                File.WriteAllText(Favorites + "\\Example.url", "[InternetShortcut]\r\nURL=http://example.com/\r\n");
+                PanelTests.PumpUntil(() => tree.Nodes.Count == 4);
+                Assert.Equal(new[] { "Papers", "Example", "Files", "Notes" }, tree.Nodes.Cast<TreeNode>().Select(node => node.Text));
 
                 ((ToolStrip)panel.Controls["toolStrip1"]).Items["HotListTbbtn"].PerformClick();
                 Assert.Equal("Daily", alerts.Items[0].Text);
@@ -118,7 +126,7 @@ namespace Norvevo.Tests
                 HistoryData.Save();
                 PanelTests.PumpUntil(() => alerts.Items.Count == 0);
                 Assert.Empty(alerts.Items);
-                daily.Load("News\\Daily");
+                daily.Load("Papers\\Daily");
                 Assert.False(daily.Alerted);
             }
             finally

@@ -118,6 +118,7 @@ namespace FavDataSyncronizer
 		{
 			FavTreeNodeData Data = new FavTreeNodeData();
 			Data.Order = -1;
+			Data.NodeType = FavNodeType.Unknown;
 			TreeNode Node = new TreeNode(Path.GetFileNameWithoutExtension(FilePath));
 			Node.Tag = Data;
 			string Extension = Path.GetExtension(FilePath).ToLower();
