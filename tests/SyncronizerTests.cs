@@ -42,11 +42,11 @@ namespace Norvevo.Tests
         public void FillsTheTreeFromTheFavoritesFolder()
         {
             Assert.Equal(3, Tree.Nodes.Count);
-            TreeNode news = Tree.Nodes[0];
-            Assert.Equal("Papers", news.Text);
-            Assert.Equal(FavNodeType.Folder, Data(news).NodeType);
+            TreeNode papers = Tree.Nodes[0];
+            Assert.Equal("Papers", papers.Text);
+            Assert.Equal(FavNodeType.Folder, Data(papers).NodeType);
 
-            TreeNode daily = news.Nodes[0];
+            TreeNode daily = papers.Nodes[0];
             Assert.Equal("Daily", daily.Text);
             Assert.Equal(FavNodeType.InternetShortcutHttp, Data(daily).NodeType);
             Assert.Equal("http://daily.example/", Data(daily).URL);
@@ -61,22 +61,22 @@ namespace Norvevo.Tests
         [Fact]
         public void TreeChangesReachTheFiles()
         {
-            TreeNode news = Tree.Nodes[0];
-            TreeNode daily = news.Nodes[0];
+            TreeNode papers = Tree.Nodes[0];
+            TreeNode daily = papers.Nodes[0];
 
             Syncronizer.NodeRenamed(daily, "Morning");
             Assert.Equal("Morning", daily.Text);
             Assert.True(File.Exists(Favorites + "\\Papers\\Morning.url"));
             Assert.False(File.Exists(Favorites + "\\Papers\\Daily.url"));
 
-            news.Nodes.Remove(daily);
+            papers.Nodes.Remove(daily);
             Tree.Nodes.Add(daily);
-            Syncronizer.NodeMoved(daily, news, null);
+            Syncronizer.NodeMoved(daily, papers, null);
             Assert.True(File.Exists(Favorites + "\\Morning.url"));
             Assert.False(File.Exists(Favorites + "\\Papers\\Morning.url"));
 
-            Tree.Nodes.Remove(news);
-            Syncronizer.NodeRemoved(news, null);
+            Tree.Nodes.Remove(papers);
+            Syncronizer.NodeRemoved(papers, null);
             Assert.False(Directory.Exists(Favorites + "\\Papers"));
 
             TreeNode added = new TreeNode("Added");
