@@ -17,7 +17,7 @@ namespace FavTree
 		private string m_prvText;
 		private Color m_prvTextColor;
 		private Size m_prvCursorOffset;
-		private float m_prvOpacity = (float)255.0;
+		private float m_prvOpacity = (float)1.0;
 
 
 		/// <summary> 
@@ -159,6 +159,10 @@ namespace FavTree
 				// Release resources
 				memgr.Dispose();
 				gr.Dispose();
+				bmp.Dispose();
+				OBrush.Dispose();
+				sf.Dispose();
+				imageAttr.Dispose();
 
 				// Just to be sure that no images are left under our drag-n-drop image
 				NativeCallsHelper.RECT r = new NativeCallsHelper.RECT();

@@ -171,6 +171,7 @@ namespace FavTree
 							{
 								Pen graypen = new Pen(Color.FromArgb(254, 105, 24));
 								gr.DrawRectangle(graypen, GraphRect);
+								graypen.Dispose();
 								break;
 							}
 							case FavButtonStatus.ButtonUp:
@@ -260,7 +261,8 @@ namespace FavTree
 		{
 			if(m_AssociatedMenuItem.Enabled)
 			{
-				if(e.Button == System.Windows.Forms.MouseButtons.Left)
+				// A press released outside the button runs nothing; OnMouseLeave clears its state.
+				if(e.Button == System.Windows.Forms.MouseButtons.Left && ClientRectangle.Contains(e.Location))
 				{
 					// The pointer is still over the button after release, so it goes back to the
 					// hover state rather than up. The command runs on release, never on press.

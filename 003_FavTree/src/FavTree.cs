@@ -42,7 +42,7 @@ namespace FavTree
 			FolRightHighlightBrush.FocusScales = new PointF(0.1f, 0.5f);
 
 			// One left brush exists per nesting level, level i spanning Indent*(i+1) px. Drawing
-			// indexes these arrays by Node.Level, so only levels 0 to 4 have a brush.
+			// indexes these arrays by Node.Level; levels deeper than 4 share the level 4 brush.
 			for (int i = 0; i < 5; i++)
 			{
 				Rectangle LeftRect = new Rectangle(0, 0, Indent * (i + 1), ItemHeight);
@@ -261,11 +261,12 @@ namespace FavTree
 			Rectangle FolRightRect = new Rectangle(ClientRectangle.Right - 6, FullNodeRect.Top, 6, FullNodeRect.Height);
 			e.Graphics.FillRectangle(FolRightBrushLocal, FolRightRect);
 
-			FolLeftBrushesLocal[e.Node.Level].ResetTransform();
-			FolLeftBrushesLocal[e.Node.Level].TranslateTransform(0, e.Node.Bounds.Top);
+			int BrushLevel = Math.Min(e.Node.Level, FolLeftBrushesLocal.Length - 1);
+			FolLeftBrushesLocal[BrushLevel].ResetTransform();
+			FolLeftBrushesLocal[BrushLevel].TranslateTransform(0, e.Node.Bounds.Top);
 
 			Rectangle FolLeftRect = new Rectangle(0, FullNodeRect.Top, (e.Node.Level + 1) * Indent, FullNodeRect.Height);
-			e.Graphics.FillRectangle(FolLeftBrushesLocal[e.Node.Level], FolLeftRect);
+			e.Graphics.FillRectangle(FolLeftBrushesLocal[BrushLevel], FolLeftRect);
 
 			try
 			{
@@ -304,6 +305,8 @@ namespace FavTree
 				e.Graphics.DrawString("Favorites Bar", Font, StringBrush, FolRect, StringFormat);
 			else
 				e.Graphics.DrawString(e.Node.Text, Font, StringBrush, FolRect, StringFormat);
+			StringBrush.Dispose();
+			StringFormat.Dispose();
 		}
 
 		private void DrawParticularNode(DrawTreeNodeEventArgs e, Rectangle FullNodeRect)
@@ -337,16 +340,18 @@ namespace FavTree
 				Rectangle FolRightRect = new Rectangle(ClientRectangle.Right - 6, FullNodeRect.Top, 6, FullNodeRect.Height);
 				e.Graphics.FillRectangle(FolRightBrushLocal, FolRightRect);
 
-				FolLeftBrushesLocal[e.Node.Level].ResetTransform();
-				FolLeftBrushesLocal[e.Node.Level].TranslateTransform(0, e.Node.Bounds.Top);
+				int BrushLevel = Math.Min(e.Node.Level, FolLeftBrushesLocal.Length - 1);
+				FolLeftBrushesLocal[BrushLevel].ResetTransform();
+				FolLeftBrushesLocal[BrushLevel].TranslateTransform(0, e.Node.Bounds.Top);
 
 				Rectangle FolLeftRect = new Rectangle(0, FullNodeRect.Top, (e.Node.Level + 1) * Indent, FullNodeRect.Height);
-				e.Graphics.FillRectangle(FolLeftBrushesLocal[e.Node.Level], FolLeftRect);
+				e.Graphics.FillRectangle(FolLeftBrushesLocal[BrushLevel], FolLeftRect);
 			}
 			else
 			{
 				SolidBrush BackColorBrush = new SolidBrush(Color.FromKnownColor(KnownColor.Window));
 				e.Graphics.FillRectangle(BackColorBrush, FullNodeRect);
+				BackColorBrush.Dispose();
 			}
 
 			try
@@ -391,6 +396,8 @@ namespace FavTree
 			if (TextSize.Height < 17)
 				StringFormat.FormatFlags |= StringFormatFlags.LineLimit;
 			e.Graphics.DrawString(e.Node.Text, Font, StringBrush, ParticilarRect, StringFormat);
+			StringBrush.Dispose();
+			StringFormat.Dispose();
 		}
 
 		private void CustomPaint()
@@ -470,6 +477,11 @@ namespace FavTree
 				ChildControl.Invalidate();
 			}
 
+			// Both bitmaps are made anew on every paint.
+			if (DestBitmap != TmpBitmap)
+				DestBitmap.Dispose();
+			TmpBitmap.Dispose();
+
 			// Validate our client area
 			NativeCallsHelper.RECT validateRect = new NativeCallsHelper.RECT();
 			validateRect.left = ClientRectangle.Left;
@@ -521,11 +533,13 @@ namespace FavTree
 		/// <summary>
 		/// A folder is red when the service is active and any tracked page below it has changed. A
 		/// tracked page is red when it has changed and the service is active. Other tracked pages
-		/// and folders are black. Untracked pages and all other node types are gray. The node's Tag
-		/// must be FavTreeNodeData.
+		/// and folders are black. Untracked pages, all other node types and nodes without
+		/// FavTreeNodeData are gray.
 		/// </summary>
 		private Color ChoiseNodeColor(TreeNode Node)
 		{
+			if (Node.Tag == null)
+				return Color.Gray;
 			switch (((FavTreeNodeData)Node.Tag).NodeType)
 			{
 				case FavNodeType.Folder:
@@ -564,13 +578,15 @@ namespace FavTree
 
 		/// <summary>
 		/// This walks every descendant, collapsed ones included, and returns at the first changed
-		/// auto-watched page.
+		/// auto-watched page. Nodes without FavTreeNodeData are skipped.
 		/// </summary>
 		private Boolean FolderContainsNews(TreeNode Node)
 		{
 			foreach (TreeNode ChildNode in Node.Nodes)
 			{
 				FavTreeNodeData ChildData = (FavTreeNodeData)ChildNode.Tag;
+				if (ChildData == null)
+					continue;
 				switch (ChildData.NodeType)
 				{
 					case FavNodeType.Folder:
@@ -639,6 +655,11 @@ namespace FavTree
 			if (FolRect.Width == 0)
 				return;
 
+			// The brushes of the previous width are released before they are replaced.
+			if (FolCenterBrush != null)
+				FolCenterBrush.Dispose();
+			if (FolCenterHighlightBrush != null)
+				FolCenterHighlightBrush.Dispose();
 			System.Drawing.Drawing2D.GraphicsPath PathCenter = new System.Drawing.Drawing2D.GraphicsPath();
 			PathCenter.AddRectangle(FolRect);
 			FolCenterBrush = new PathGradientBrush(PathCenter);
@@ -648,6 +669,7 @@ namespace FavTree
 			FolCenterHighlightBrush = new PathGradientBrush(PathCenter);
 			FolCenterHighlightBrush.SurroundColors = FolSurroundColors;
 			FolCenterHighlightBrush.CenterColor = FolCenterHighlightColor;
+			PathCenter.Dispose();
 
 			// Bar 0 is the horizontal scroll bar, which is hidden again after each resize.
 			NativeCallsHelper.ShowScrollBar(Handle, 0, false);
@@ -739,8 +761,8 @@ namespace FavTree
 
 		/// <summary>
 		/// The horizontal scroll position is reset to 0 after each edit. A null label means the
-		/// edit was cancelled. An empty label reopens the editor, so a name cannot be blanked. A
-		/// non-empty label raises NodeRenamed.
+		/// edit was cancelled. An empty label is refused and reopens the editor, so a name cannot be
+		/// blanked. A non-empty label raises NodeRenamed.
 		/// </summary>
 		private void OnAfterLabelEdit(object sender, NodeLabelEditEventArgs e)
 		{
@@ -764,6 +786,7 @@ namespace FavTree
 			}
 			else
 			{
+				e.CancelEdit = true;
 				e.Node.EndEdit(false);
 				e.Node.BeginEdit();
 			}
@@ -975,9 +998,10 @@ namespace FavTree
 			TreeNode DragNode = (TreeNode)e.Data.GetData("System.Windows.Forms.TreeNode");
 			CalculateDropTarget();
 
-			// A folder dropped into itself is ignored.
-			if (DropToParent == DragNode)
-				return;
+			// A folder dropped into itself or into one of its own subfolders is ignored.
+			for (TreeNode Ancestor = DropToParent; Ancestor != null; Ancestor = Ancestor.Parent)
+				if (Ancestor == DragNode)
+					return;
 
 			// The duplicate-name check runs only when the parent changes, and it compares exact
 			// text.
@@ -1160,7 +1184,7 @@ namespace FavTree
 			{
 				for (TreeNode TempNode = TopNode; TempNode != null; TempNode = TempNode.NextVisibleNode)
 				{
-					if (TempNode.Bounds.Bottom > this.Bottom)
+					if (TempNode.Bounds.Bottom > ClientRectangle.Bottom)
 					{
 						TempNode.EnsureVisible();
 						break;
