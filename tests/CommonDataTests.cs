@@ -124,6 +124,15 @@ namespace Norvevo.Tests
             Assert.Equal(2, SyntheticFeedsList.SyntheticFeeds.Count);
             Assert.Equal("News\\A", SyntheticFeedsList.SyntheticFeeds["http://a.example/"]);
             Assert.Equal("News\\B", SyntheticFeedsList.SyntheticFeeds["http://b.example/"]);
+
+            // A file cut short is read as empty and let go, so the next save replaces it.
+            File.WriteAllBytes(Root + "SyntheticFeeds.dat", new byte[] { 2, 0, 0, 0, 3 });
+            SyntheticFeedsList.Load();
+            Assert.Empty(SyntheticFeedsList.SyntheticFeeds);
+            SyntheticFeedsList.AddFeed("http://c.example/", "News\\C");
+            SyntheticFeedsList.Save();
+            SyntheticFeedsList.Load();
+            Assert.Equal("News\\C", SyntheticFeedsList.SyntheticFeeds["http://c.example/"]);
         }
 
         private static SpecialDebugSettings FreshDebugSettings(string xml)

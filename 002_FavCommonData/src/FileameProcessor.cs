@@ -126,17 +126,16 @@ namespace FavCommonData
             string fullfilename = SystemData.ApplicationDataPath + "LongNamesHash.dat";
             // Layout is an Int32 count, then key and value as length-prefixed strings.
             // LoadLongNamesHash reads in this exact order.
-            BinaryWriter bw = new BinaryWriter(File.Open(fullfilename, FileMode.Create));
-
-            bw.Write(LongNamesHash.Count);
-            foreach (string Key in LongNamesHash.Keys)
+            using (BinaryWriter bw = new BinaryWriter(File.Open(fullfilename, FileMode.Create)))
             {
-                string Value = LongNamesHash[Key] as string;
-                bw.Write(Key);
-                bw.Write(Value);
+                bw.Write(LongNamesHash.Count);
+                foreach (string Key in LongNamesHash.Keys)
+                {
+                    string Value = LongNamesHash[Key] as string;
+                    bw.Write(Key);
+                    bw.Write(Value);
+                }
             }
-
-            bw.Close();
         }
 
         private static void LoadLongNamesHash()
@@ -150,15 +149,16 @@ namespace FavCommonData
             {
                 return;
             }
-            BinaryReader br = new BinaryReader(File.Open(fullfilename, FileMode.Open));
-            int Numfavs = br.ReadInt32();
-            for (int i = 0; i < Numfavs; i++)
+            using (BinaryReader br = new BinaryReader(File.Open(fullfilename, FileMode.Open)))
             {
-                string Key = br.ReadString();
-                string Value = br.ReadString();
-                LongNamesHash.Add(Key, Value);
+                int Numfavs = br.ReadInt32();
+                for (int i = 0; i < Numfavs; i++)
+                {
+                    string Key = br.ReadString();
+                    string Value = br.ReadString();
+                    LongNamesHash.Add(Key, Value);
+                }
             }
-            br.Close();
         }
     }
 }

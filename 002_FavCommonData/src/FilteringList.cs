@@ -29,17 +29,18 @@ namespace FavCommonData
             {
                 // Layout matches Save: an Int32 count, then a flag and three length-prefixed
                 // strings per item.
-                BinaryReader br = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.Read));
-                int NumItems = br.ReadInt32();
-                for (int i = 0; i < NumItems; i++)
+                using (BinaryReader br = new BinaryReader(File.Open(Filename, FileMode.Open, FileAccess.Read)))
                 {
-                    bool Repeatable = br.ReadBoolean();
-                    string TagName = br.ReadString();
-                    string TagIndex = br.ReadString();
-                    string OutPattern = br.ReadString();
-                    Items.Add(new FilteringItem(Repeatable, TagName, TagIndex, OutPattern));
+                    int NumItems = br.ReadInt32();
+                    for (int i = 0; i < NumItems; i++)
+                    {
+                        bool Repeatable = br.ReadBoolean();
+                        string TagName = br.ReadString();
+                        string TagIndex = br.ReadString();
+                        string OutPattern = br.ReadString();
+                        Items.Add(new FilteringItem(Repeatable, TagName, TagIndex, OutPattern));
+                    }
                 }
-                br.Close();
             }
             catch (System.Exception)
             {
@@ -48,16 +49,17 @@ namespace FavCommonData
 
         public void Save(string Filename)
         {
-            BinaryWriter bw = new BinaryWriter(File.Open(Filename, FileMode.Create));
-            bw.Write(Items.Count);
-            foreach (FilteringItem FItem in Items)
+            using (BinaryWriter bw = new BinaryWriter(File.Open(Filename, FileMode.Create)))
             {
-                bw.Write(FItem.Repeatable);
-                bw.Write(FItem.TagName);
-                bw.Write(FItem.TagIndex);
-                bw.Write(FItem.OutPattern);
+                bw.Write(Items.Count);
+                foreach (FilteringItem FItem in Items)
+                {
+                    bw.Write(FItem.Repeatable);
+                    bw.Write(FItem.TagName);
+                    bw.Write(FItem.TagIndex);
+                    bw.Write(FItem.OutPattern);
+                }
             }
-            bw.Close();
         }
 
         /// <summary>

@@ -179,9 +179,10 @@ namespace FavCommonData
             {
                 try
                 {
-                    BinaryWriter br = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "History.dat", FileMode.Create));
-                    br.Write(Result);
-                    br.Close();
+                    using (BinaryWriter br = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "History.dat", FileMode.Create)))
+                    {
+                        br.Write(Result);
+                    }
                     break;
                 }
                 catch (IOException)

@@ -118,30 +118,30 @@ namespace FavCommonData
                 string filename = SystemData.ApplicationDataPath + FileameProcessor.GetItemDirName(NodePath, true) + "\\properties.dat";
 
                 // Any failure here is swallowed, so callers get no sign that a save did not
-                // happen.
-                XmlTextWriter XtWriter = new XmlTextWriter(filename, System.Text.UTF8Encoding.UTF8);
-
-                XtWriter.WriteStartDocument(false);
-                XtWriter.WriteStartElement("Internet_Shortcut_Properties");
-                // Element names must match those Load looks up. AutoWatch is written lowercase and
-                // the other flags as True/False; Convert.ToBoolean accepts both.
-                XtWriter.WriteElementString("AutoWatch", AutoWatch.ToString().ToLower());
-                XtWriter.WriteElementString("WatchSchedulingType", Scheduling.WatchSchedulingType.ToString());
-                XtWriter.WriteElementString("WeeklyDay", Scheduling.WeeklyDay.ToString());
-                XtWriter.WriteElementString("DailyTime", Scheduling.DailyTime.ToString());
-                XtWriter.WriteElementString("PeriodicallyPeriod", Scheduling.PeriodicallyPeriod.ToString());
-                XtWriter.WriteElementString("LastCheck", LastCheck.ToString());
-                XtWriter.WriteElementString("LastChange", LastChange.ToString());
-                XtWriter.WriteElementString("AlertToster", AlertToster.ToString());
-                XtWriter.WriteElementString("AlertMail", AlertMail.ToString());
-                XtWriter.WriteElementString("AlertMailAddress", AlertMailAddress);
-                XtWriter.WriteElementString("Alerted", Alerted.ToString());
-                XtWriter.WriteElementString("AlertedAt", AlertedAt.ToString());
-                XtWriter.WriteElementString("RedirectedURL", RedirectedURL);
-                XtWriter.WriteElementString("MappingTime", MappingTime.ToString());
-                XtWriter.WriteElementString("NumLoads", NumLoads.ToString());
-                XtWriter.WriteEndElement();
-                XtWriter.Close();
+                // happen. The file is closed on every path.
+                using (XmlTextWriter XtWriter = new XmlTextWriter(filename, System.Text.UTF8Encoding.UTF8))
+                {
+                    XtWriter.WriteStartDocument(false);
+                    XtWriter.WriteStartElement("Internet_Shortcut_Properties");
+                    // Element names must match those Load looks up. AutoWatch is written lowercase and
+                    // the other flags as True/False; Convert.ToBoolean accepts both.
+                    XtWriter.WriteElementString("AutoWatch", AutoWatch.ToString().ToLower());
+                    XtWriter.WriteElementString("WatchSchedulingType", Scheduling.WatchSchedulingType.ToString());
+                    XtWriter.WriteElementString("WeeklyDay", Scheduling.WeeklyDay.ToString());
+                    XtWriter.WriteElementString("DailyTime", Scheduling.DailyTime.ToString());
+                    XtWriter.WriteElementString("PeriodicallyPeriod", Scheduling.PeriodicallyPeriod.ToString());
+                    XtWriter.WriteElementString("LastCheck", LastCheck.ToString());
+                    XtWriter.WriteElementString("LastChange", LastChange.ToString());
+                    XtWriter.WriteElementString("AlertToster", AlertToster.ToString());
+                    XtWriter.WriteElementString("AlertMail", AlertMail.ToString());
+                    XtWriter.WriteElementString("AlertMailAddress", AlertMailAddress);
+                    XtWriter.WriteElementString("Alerted", Alerted.ToString());
+                    XtWriter.WriteElementString("AlertedAt", AlertedAt.ToString());
+                    XtWriter.WriteElementString("RedirectedURL", RedirectedURL);
+                    XtWriter.WriteElementString("MappingTime", MappingTime.ToString());
+                    XtWriter.WriteElementString("NumLoads", NumLoads.ToString());
+                    XtWriter.WriteEndElement();
+                }
             }
             catch (Exception)
             {

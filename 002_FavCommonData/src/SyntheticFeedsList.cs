@@ -41,16 +41,17 @@ namespace FavCommonData
                 {
                     try
                     {
-                        BinaryReader br = new BinaryReader(File.Open(SystemData.ApplicationDataPath + "SyntheticFeeds.dat", FileMode.Open));
-
-                        int Addresses = br.ReadInt32();
-                        for (int i = 0; i < Addresses; i++)
+                        // The file is closed on every path, so a damaged file does not stay locked.
+                        using (BinaryReader br = new BinaryReader(File.Open(SystemData.ApplicationDataPath + "SyntheticFeeds.dat", FileMode.Open)))
                         {
-                            string NodePathname = br.ReadString();
-                            string Feedurl = br.ReadString();
-                            SyntheticFeeds.Add(NodePathname, Feedurl);
+                            int Addresses = br.ReadInt32();
+                            for (int i = 0; i < Addresses; i++)
+                            {
+                                string NodePathname = br.ReadString();
+                                string Feedurl = br.ReadString();
+                                SyntheticFeeds.Add(NodePathname, Feedurl);
+                            }
                         }
-                        br.Close();
                         return;
                     }
                     catch (IOException)
@@ -78,16 +79,16 @@ namespace FavCommonData
                     {
                         // FileMode.Create truncates any earlier file. The layout matches Load: an
                         // Int32 count, then pairs of length-prefixed strings.
-                        BinaryWriter br = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "SyntheticFeeds.dat", FileMode.Create));
-
-                        br.Write(SyntheticFeeds.Count);
-                        foreach (string NodePathname in SyntheticFeeds.Keys)
+                        using (BinaryWriter br = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "SyntheticFeeds.dat", FileMode.Create)))
                         {
-                            string Feedurl = SyntheticFeeds[NodePathname] as string;
-                            br.Write(NodePathname);
-                            br.Write(Feedurl);
+                            br.Write(SyntheticFeeds.Count);
+                            foreach (string NodePathname in SyntheticFeeds.Keys)
+                            {
+                                string Feedurl = SyntheticFeeds[NodePathname] as string;
+                                br.Write(NodePathname);
+                                br.Write(Feedurl);
+                            }
                         }
-                        br.Close();
                         return;
                     }
                     catch (IOException)
