@@ -942,9 +942,9 @@ namespace FavUIControl
 							InternetShortcutData Inet = Store.SpecificData as InternetShortcutData;
 							if ( null == Inet )
 							{
-								// A page without shortcut data stops the scan of this level and
-								// reports no news.
-								return false;
+								// A page without shortcut data has no news; the scan goes on
+								// with the next node.
+								break;
 							}
 
 							// Only tracked pages count as news; untracked changed pages are
