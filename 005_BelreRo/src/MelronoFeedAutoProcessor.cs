@@ -196,9 +196,8 @@ namespace BelreRo
 		}
         public void SavePageImage(WebBrowser WatchBrowser, string Filename)
         {
-            BinaryWriter bw = new BinaryWriter(File.Open(Filename, FileMode.Create), Encoding.UTF8);
-            WriteImageLevel(WatchTree, bw);
-            bw.Close();
+            using (BinaryWriter bw = new BinaryWriter(File.Open(Filename, FileMode.Create), Encoding.UTF8))
+                WriteImageLevel(WatchTree, bw);
         }
         /// <summary>
         /// Each node is written depth first as nine strings, a tag index and a child count. The
@@ -221,9 +220,8 @@ namespace BelreRo
         }
         public void LoadVisitImage(string Filename)
         {
-            BinaryReader br = new BinaryReader(File.Open(Filename, FileMode.Open), Encoding.UTF8);
-			LoadVisitImageLevel(null, br);
-			br.Close();
+            using (BinaryReader br = new BinaryReader(File.Open(Filename, FileMode.Open), Encoding.UTF8))
+				LoadVisitImageLevel(null, br);
 		}
         /// <summary>
         /// The first node read becomes the root. Every later node is attached to the parent whose
@@ -1201,11 +1199,11 @@ namespace BelreRo
             int TagIndex = Convert.ToInt32(Elem.GetAttribute("TagIndex"));
             string OutPattern = Elem.GetAttribute("OutPattern");
             string RelPattern = OutPattern;
-            // Removes the group's own path, then drops the next tag and index pair, which is the
-            // group member itself. What stays is the path from inside the member. Each member is
-            // then searched for an element with the same tag, index and inner path.
-            if (RepElem.OutPattern.Length > 0)
-                RelPattern = RelPattern.Replace(RepElem.OutPattern, "");
+            // Removes the group's own path from the front, then drops the next tag and index pair,
+            // which is the group member itself. What stays is the path from inside the member.
+            // Each member is then searched for an element with the same tag, index and inner path.
+            if (RelPattern.StartsWith(RepElem.OutPattern, StringComparison.Ordinal))
+                RelPattern = RelPattern.Substring(RepElem.OutPattern.Length);
             string[] broken = RelPattern.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
             RelPattern = "";
             for (int i = 2; i < broken.Length; i++)
@@ -1222,8 +1220,8 @@ namespace BelreRo
         private HtmlElement GetSiblingInGroup(HtmlElementData Elem, string TagName, int TagIndex, string RelPattern, string GroupPattern)
         {
             string Pattern = Elem.OutPattern;
-            if (GroupPattern.Length > 0)
-                Pattern = Pattern.Replace(GroupPattern, "");
+            if (Pattern.StartsWith(GroupPattern, StringComparison.Ordinal))
+                Pattern = Pattern.Substring(GroupPattern.Length);
             string[] broken = Pattern.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
             Pattern = "";
             for (int i = 2; i < broken.Length; i++)
@@ -1351,8 +1349,8 @@ namespace BelreRo
             RepeatableElement RepElem = RepeatableElements[Index];
             string OutPattern = BaseElem.OutPattern;
             string RelPattern = OutPattern;
-            if (RepElem.OutPattern.Length > 0)
-                RelPattern = RelPattern.Replace(RepElem.OutPattern, "");
+            if (RelPattern.StartsWith(RepElem.OutPattern, StringComparison.Ordinal))
+                RelPattern = RelPattern.Substring(RepElem.OutPattern.Length);
             string[] broken = RelPattern.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
             RelPattern = "";
             for (int i = 2; i < broken.Length; i++)
@@ -1369,8 +1367,8 @@ namespace BelreRo
         private HtmlElementData GetSiblingDataInGroup(HtmlElementData Elem, string TagName, int TagIndex, string RelPattern, string GroupPattern)
         {
             string Pattern = Elem.OutPattern;
-            if (GroupPattern.Length > 0)
-                Pattern = Pattern.Replace(GroupPattern, "");
+            if (Pattern.StartsWith(GroupPattern, StringComparison.Ordinal))
+                Pattern = Pattern.Substring(GroupPattern.Length);
             string[] broken = Pattern.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
             Pattern = "";
             for (int i = 2; i < broken.Length; i++)
@@ -1400,8 +1398,8 @@ namespace BelreRo
 			BodyOffset.X = WatchTree.ElementObj.ScrollLeft - WatchTree.ElementObj.ClientRectangle.Left;
 			BodyOffset.Y = WatchTree.ElementObj.ScrollTop - WatchTree.ElementObj.ClientRectangle.Top;
 			
-			foreach (HtmlElementData ChildElem in WatchTree.Children)
-				CalElemRects(ChildElem);
+			// The body's own rectangle is measured too: GetRequiredChangedArea compares with it.
+			CalElemRects(WatchTree);
 		}
 		private void CalElemRects(HtmlElementData ElemData)
 		{
