@@ -290,9 +290,13 @@ namespace NorvevoBHO
         /// </summary>
         private void OnElementMoveOrResize()
         {
-            if (FirstElementMoveResizeTime == InternetShortcutData.NeverTime)
-                FirstElementMoveResizeTime = DateTime.Now;
-            LastElementMoveResizeTime = DateTime.Now;
+            // Locked against MarkNewsKeepProc clearing both times on its own thread.
+            lock (this)
+            {
+                if (FirstElementMoveResizeTime == InternetShortcutData.NeverTime)
+                    FirstElementMoveResizeTime = DateTime.Now;
+                LastElementMoveResizeTime = DateTime.Now;
+            }
         }
 
         private void OnElementClick(object sender, HtmlElementEventArgs e)
@@ -335,8 +339,11 @@ namespace NorvevoBHO
                     {
                         // Both times are cleared before the reset is requested, so the next layout
                         // event starts a new burst instead of re-triggering at once.
-                        FirstElementMoveResizeTime = InternetShortcutData.NeverTime;
-                        LastElementMoveResizeTime = InternetShortcutData.NeverTime;
+                        lock (this)
+                        {
+                            FirstElementMoveResizeTime = InternetShortcutData.NeverTime;
+                            LastElementMoveResizeTime = InternetShortcutData.NeverTime;
+                        }
                         ResetNewsMarksHandler del = new ResetNewsMarksHandler(
                             OnResetNewsMarksEvent);
                         // Marshals the reset to the thread that owns ResetNewsMarksInvoker,
@@ -611,9 +618,11 @@ namespace NorvevoBHO
             String TagName = SrcElem.TagName.ToLower();
             String TagIndex = SrcElem.GetAttribute("TagIndex");
             String OutPattern = SrcElem.GetAttribute("OutPattern");
-            // TagIndex and OutPattern are the attributes the filter items are built from. The
-            // element is rejected when either one is null.
-            if ((TagIndex == null) || (OutPattern == null))
+            // TagIndex and OutPattern are the attributes the filter items are built from. A
+            // missing attribute reads as empty; every mapped element has a TagIndex, while an
+            // element right under body has an empty OutPattern. The element is rejected without
+            // a TagIndex.
+            if (String.IsNullOrEmpty(TagIndex) || (OutPattern == null))
             {
                 MessageBox.Show("Please chose an element you want What'sNewer to filter",
                     "Incorrect Element", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -793,7 +802,7 @@ namespace NorvevoBHO
             String TagName = SrcElem.TagName.ToLower();
             String TagIndex = SrcElem.GetAttribute("TagIndex");
             String OutPattern = SrcElem.GetAttribute("OutPattern");
-            if ((TagIndex == null) || (OutPattern == null))
+            if (String.IsNullOrEmpty(TagIndex) || (OutPattern == null))
             {
                 MessageBox.Show("Please chose a filtered element you want to remove filter from",
                     "Incorrect Element", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -1235,7 +1244,10 @@ namespace NorvevoBHO
             string guid = type.GUID.ToString("B");
             // The false argument makes DeleteSubKey skip a missing key instead of throwing.
             if (registryKey != null)
+            {
                 registryKey.DeleteSubKey(guid, false);
+                registryKey.Close();
+            }
         }
     }
 }
