@@ -91,6 +91,36 @@ namespace Norvevo.Tests
             Assert.Equal(new[] { "{CE8B48CC-BFDC-4e2a-8A06-2E53F2D83407} show=True" }, browser.BrowserBars.ToArray());
         }
 
+        /// <summary>
+        /// The browser showing a document that is not HTML, such as a picture or a PDF file.
+        /// </summary>
+        private class NonHtmlBrowser : SHDocVw.WebBrowser
+        {
+            public object Document { get { return new object(); } }
+            public SHDocVw.tagREADYSTATE ReadyState { get { return SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE; } }
+            public int HWND { get { return 0; } }
+            public string FullName { get { return "C:\\Program Files\\Internet Explorer\\iexplore.exe"; } }
+            public string LocationURL { get { return "http://pictures.example/a.png"; } }
+            public string LocationName { get { return LocationURL; } }
+            public event SHDocVw.DWebBrowserEvents2_ProgressChangeEventHandler ProgressChange { add { } remove { } }
+            public event SHDocVw.DWebBrowserEvents2_BeforeNavigate2EventHandler BeforeNavigate2 { add { } remove { } }
+            public void ShowBrowserBar(ref object pvaClsid, ref object pvarShow, ref object pvarSize) { }
+            public void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers) { }
+        }
+
+        [Fact]
+        public void ToolbarPageCommandsDoNothingOnAPageThatIsNotHtml()
+        {
+            NorvevoDeskband.NorvevoBand toolbar = new NorvevoDeskband.NorvevoBand();
+            toolbar.SetSite(new NonHtmlBrowser());
+            // Each command finds no page to relay it to and does nothing.
+            ToolStrip strip = (ToolStrip)toolbar.Controls["toolStrip1"];
+            strip.Items["toolStripButton3"].PerformClick();
+            ToolStripItemCollection filtering = ((ToolStripSplitButton)strip.Items["toolStripSplitButton1"]).DropDownItems;
+            foreach (string item in new[] { "showFiltersToolStripMenuItem", "hideFiltersToolStripMenuItem", "clearAllFiltersToolStripMenuItem" })
+                filtering[item].PerformClick();
+        }
+
         [Fact]
         public void PluginsRegisterAndUnregisterThemselves()
         {

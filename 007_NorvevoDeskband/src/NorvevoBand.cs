@@ -182,8 +182,8 @@ protected static extern int HtmlHelp(int caller, string file,
 		dbi.ptMinSize.Y = MinimumSize.Height;
 		dbi.ptIntegral.X = -1;
 		dbi.ptIntegral.Y = -1;
-		// Only the fields named in these flags are read by the host.
-		dbi.dwModeFlags = DBIM.MINSIZE | DBIM.MAXSIZE | DBIM.INTEGRAL | DBIM.ACTUAL | DBIM.TITLE;
+		// A normal band (DBIMF_NORMAL): neither fixed nor undeletable.
+		dbi.dwModeFlags = 0;
 	}
 
 	// COM Registration functions
@@ -217,7 +217,7 @@ protected static extern int HtmlHelp(int caller, string file,
 			// rebuild so the new band appears.
 			string subkey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Discardable\"
 				+ @"PostSetup\Component Categories\{00021494-0000-0000-C000-000000000046}";
-			Registry.CurrentUser.CreateSubKey(subkey).DeleteSubKey("Enum");
+			Registry.CurrentUser.CreateSubKey(subkey).DeleteSubKey("Enum", false);
 		}
 	}
 
@@ -258,8 +258,10 @@ protected static extern int HtmlHelp(int caller, string file,
 	private void OnLocateNews(object sender, EventArgs e)
 	{
 		// Page commands are relayed by clicking an element with a known id in the current page. If
-		// the page has no such element, nothing happens.
+		// the page is not HTML or has no such element, nothing happens.
 		IHTMLDocument3 doc3 = Explorer.Document as IHTMLDocument3;
+		if (doc3 == null)
+			return;
 		IHTMLElement element = doc3.getElementById("NorvevoBHOCommand_LocateNews");
 		if (element != null)
 		{
@@ -270,6 +272,8 @@ protected static extern int HtmlHelp(int caller, string file,
 	private void OnFiltering(object sender, EventArgs e)
 	{
 		IHTMLDocument3 doc3 = Explorer.Document as IHTMLDocument3;
+		if (doc3 == null)
+			return;
 		IHTMLElement element = doc3.getElementById("NorvevoDeskbandInterfaceElement");
 		if (element != null)
 		{
@@ -292,6 +296,8 @@ protected static extern int HtmlHelp(int caller, string file,
 	private void OnShowFilters(object sender, EventArgs e)
 	{
 		IHTMLDocument3 doc3 = Explorer.Document as IHTMLDocument3;
+		if (doc3 == null)
+			return;
 		IHTMLElement element = doc3.getElementById("NorvevoBHOCommand_ShowFilters");
 		if (element != null)
 		{
@@ -302,6 +308,8 @@ protected static extern int HtmlHelp(int caller, string file,
 	private void OnHideFilters(object sender, EventArgs e)
 	{
 		IHTMLDocument3 doc3 = Explorer.Document as IHTMLDocument3;
+		if (doc3 == null)
+			return;
 		IHTMLElement element = doc3.getElementById("NorvevoBHOCommand_HideFilters");
 		if (element != null)
 		{
@@ -312,6 +320,8 @@ protected static extern int HtmlHelp(int caller, string file,
 	private void OnClearFilters(object sender, EventArgs e)
 	{
 		IHTMLDocument3 doc3 = Explorer.Document as IHTMLDocument3;
+		if (doc3 == null)
+			return;
 		IHTMLElement element = doc3.getElementById("NorvevoBHOCommand_ClearFilters");
 		if (element != null)
 		{
@@ -341,6 +351,7 @@ protected static extern int HtmlHelp(int caller, string file,
 		dlg.Location = new Point(thisWndRect.Right - 390, thisWndRect.Top + 72);
 		// Show About box
 		dlg.ShowDialog();
+		dlg.Dispose();
 	}
 
 	private void OnHelpButton(object sender, EventArgs e)

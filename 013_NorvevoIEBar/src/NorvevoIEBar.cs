@@ -147,7 +147,8 @@ IObjectWithSite, IDockingWindow, IOleWindow, IInputObject, IDeskBand, IInIEOpene
 		dbi.ptMinSize.Y = 100;
 		dbi.ptIntegral.X = 1;
 		dbi.ptIntegral.Y = 1;
-		dbi.dwModeFlags = DBIM.MINSIZE | DBIM.MAXSIZE | DBIM.INTEGRAL | DBIM.ACTUAL | DBIM.TITLE;
+		// A normal band (DBIMF_NORMAL): neither fixed nor undeletable.
+		dbi.dwModeFlags = 0;
 	}
 
 	// Registers the class as a vertical explorer bar
