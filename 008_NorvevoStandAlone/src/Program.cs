@@ -72,9 +72,12 @@ namespace NorvevoStandAlone
             RegistryKey rEntry = rkmenuext.CreateSubKey("What'sNewer - Add Filter");
             rEntry.SetValue(null, FavCommonData.SystemData.InternalFilesPath + "SetFilterMenuHandler.htm");
             rEntry.SetValue("Contexts", 47, RegistryValueKind.DWord);
+            rEntry.Close();
             rEntry = rkmenuext.CreateSubKey("What'sNewer - Remove Filter");
             rEntry.SetValue(null, FavCommonData.SystemData.InternalFilesPath + "RemoveFilterMenuHandler.htm");
             rEntry.SetValue("Contexts", 47, RegistryValueKind.DWord);
+            rEntry.Close();
+            rkmenuext.Close();
         }
 
         static private void VistaPatch()
@@ -99,10 +102,10 @@ namespace NorvevoStandAlone
             {
                 {
                     string strKeyPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Discardable\\PostSetup\\Component Categories\\{00021493-0000-0000-C000-000000000046}";
-                    RegistryKey rkPath = Registry.CurrentUser.CreateSubKey(strKeyPath);
                     // DeleteSubKey throws if "Enum" is absent. Each key has its own try, so the
-                    // second key is still handled.
-                    rkPath.DeleteSubKey("Enum");
+                    // second key is still handled, and each key is closed either way.
+                    using (RegistryKey rkPath = Registry.CurrentUser.CreateSubKey(strKeyPath))
+                        rkPath.DeleteSubKey("Enum");
                 }
             }
             catch (Exception)
@@ -112,8 +115,8 @@ namespace NorvevoStandAlone
             {
                 {
                     string strKeyPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Discardable\\PostSetup\\Component Categories\\{00021494-0000-0000-C000-000000000046}";
-                    RegistryKey rkPath = Registry.CurrentUser.CreateSubKey(strKeyPath);
-                    rkPath.DeleteSubKey("Enum");
+                    using (RegistryKey rkPath = Registry.CurrentUser.CreateSubKey(strKeyPath))
+                        rkPath.DeleteSubKey("Enum");
                 }
             }
             catch (Exception)
@@ -135,6 +138,7 @@ namespace NorvevoStandAlone
             // The value name must match the running executable's file name for the setting to
             // apply.
             rkIEPath.SetValue("wnersa.exe", 8000, RegistryValueKind.DWord);
+            rkIEPath.Close();
         }
     }
 }
