@@ -95,6 +95,42 @@ namespace Norvevo.Tests
         }
 
         [Fact]
+        public void TwoReadersTakeEachQueuedToastOnce()
+        {
+            const int Queued = 20000;
+            ToastingList.Toasts.Clear();
+            for (int i = 0; i < Queued; i++)
+                ToastingList.AddToast("Page " + i, "http://page.example/" + i);
+
+            List<ToastData> taken = new List<ToastData>();
+            Exception thrown = null;
+            ThreadStart read = () =>
+            {
+                List<ToastData> mine = new List<ToastData>();
+                try
+                {
+                    for (ToastData toast = ToastingList.PeakToast(); toast != null; toast = ToastingList.PeakToast())
+                        mine.Add(toast);
+                }
+                catch (Exception e)
+                {
+                    thrown = e;
+                }
+                lock (taken)
+                    taken.AddRange(mine);
+            };
+            Thread first = new Thread(read), second = new Thread(read);
+            first.Start();
+            second.Start();
+            first.Join();
+            second.Join();
+
+            Assert.Null(thrown);
+            Assert.Equal(Queued, taken.Count);
+            Assert.Equal(Queued, new HashSet<ToastData>(taken).Count);
+        }
+
+        [Fact]
         public void WatcherGoesThroughAWholePassOverADuePage()
         {
             // As the panel starts it: the synchronizer's tree, holding one tracked page never
@@ -126,6 +162,12 @@ namespace Norvevo.Tests
                 Thread.Sleep(65000);
                 Thread loop = (Thread)typeof(FeedsWatcher).GetField("MainLoopThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
                 Assert.True(loop.IsAlive);
+
+                // The browser reports progress while it holds no HTML document; the watcher lets
+                // the report pass.
+                WebBrowser browser = (WebBrowser)typeof(FeedsWatcher).GetField("WatchBrowser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(watcher);
+                MethodInfo progress = typeof(WebBrowser).GetMethod("OnProgressChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+                browser.Invoke(new MethodInvoker(() => progress.Invoke(browser, new object[] { new WebBrowserProgressChangedEventArgs(50, 100) })));
             }
             finally
             {

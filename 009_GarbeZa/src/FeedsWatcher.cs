@@ -220,9 +220,14 @@ namespace GarbeZa
         private AutoResetEvent SaveVisitEvent = new AutoResetEvent( false );
         /// <summary>
         /// Set by the progress handler on the browser thread and read by the main loop after
-        /// WatchDocCompleteEvent.
+        /// WatchDocCompleteEvent. Cleared before each load.
         /// </summary>
         private Boolean WatchLoadResult = false;
+        /// <summary>
+        /// Set once the current load has postponed its item, so its later progress events do not
+        /// postpone it again.
+        /// </summary>
+        private Boolean WatchLoadPostponed = false;
         private WatchingItem m_HotItem;
 
         private Boolean Paused = false;
@@ -502,6 +507,9 @@ namespace GarbeZa
             }
 
             WatchDocCompleteEvent.Reset();
+            // Cleared for this load, so a load that never reports leaves no earlier result.
+            WatchLoadResult = false;
+            WatchLoadPostponed = false;
             try
             {
                 WatchBrowser.Navigate( ND.URL );
@@ -639,12 +647,12 @@ namespace GarbeZa
         /// </summary>
         private void OnWatchProgressChanged( Object sender, WebBrowserProgressChangedEventArgs e )
         {
-            IHTMLDocument3 iht3 = WatchBrowser.Document.DomDocument as IHTMLDocument3;
-            IHTMLElement2 ihe = ( object )iht3.documentElement as IHTMLElement2;
-
             Boolean b = false;
             try
             {
+                // Before a document exists, or for one that is not HTML, this throws too.
+                IHTMLDocument3 iht3 = WatchBrowser.Document.DomDocument as IHTMLDocument3;
+                IHTMLElement2 ihe = ( object )iht3.documentElement as IHTMLElement2;
                 ihe.doScroll( "up" );
                 b = true;
             }
@@ -690,8 +698,12 @@ namespace GarbeZa
                             else
                             {
                                 // Runs on the browser thread and changes m_HotItem.CheckTime while
-                                // the main loop waits.
-                                PostponeToNextTry( m_HotItem );
+                                // the main loop waits, once per load.
+                                if( WatchLoadPostponed == false )
+                                {
+                                    PostponeToNextTry( m_HotItem );
+                                    WatchLoadPostponed = true;
+                                }
                                 WatchLoadResult = false;
                             }
                         }
@@ -775,16 +787,22 @@ namespace GarbeZa
                     else
                     {
                         IntPtr cacheEntryInfoBuffer = Marshal.AllocHGlobal( ( int )cacheEntryInfoBufferSizeInitial );
-                        if( NativeCallsHelper.GetUrlCacheEntryInfo( sURL, cacheEntryInfoBuffer, ref cacheEntryInfoBufferSizeInitial ) )
+                        try
                         {
-                            NativeCallsHelper.INTERNET_CACHE_ENTRY_INFO internetCacheEntry = ( NativeCallsHelper.INTERNET_CACHE_ENTRY_INFO )Marshal.PtrToStructure( cacheEntryInfoBuffer, typeof( NativeCallsHelper.INTERNET_CACHE_ENTRY_INFO ) );
-                            Marshal.FreeHGlobal( cacheEntryInfoBuffer );
-                            NativeCallsHelper.DeleteUrlCacheEntry( sURL );
-                            iCounter++;
+                            if( NativeCallsHelper.GetUrlCacheEntryInfo( sURL, cacheEntryInfoBuffer, ref cacheEntryInfoBufferSizeInitial ) )
+                            {
+                                NativeCallsHelper.INTERNET_CACHE_ENTRY_INFO internetCacheEntry = ( NativeCallsHelper.INTERNET_CACHE_ENTRY_INFO )Marshal.PtrToStructure( cacheEntryInfoBuffer, typeof( NativeCallsHelper.INTERNET_CACHE_ENTRY_INFO ) );
+                                NativeCallsHelper.DeleteUrlCacheEntry( sURL );
+                                iCounter++;
+                            }
+                            else
+                            {
+                                break;
+                            }
                         }
-                        else
+                        finally
                         {
-                            break;
+                            Marshal.FreeHGlobal( cacheEntryInfoBuffer );
                         }
                     }
                 }
@@ -868,6 +886,7 @@ namespace GarbeZa
             UnprocessedPagesURL = sURL;
 
             WatchDocCompleteEvent.Reset();
+            WatchLoadResult = false;
             try
             {
                 WatchBrowser.Navigate( sURL );

@@ -36,15 +36,16 @@ namespace GarbeZa
         /// </summary>
         public static ToastData PeakToast()
         {
-            if( Toasts.Count > 0 )
+            // The check, the read and the removal are one step, so two callers never get the
+            // same toast.
+            lock( Toasts )
             {
-                ToastData TD = Toasts[ 0 ];
-
-                lock( Toasts )
+                if( Toasts.Count > 0 )
                 {
+                    ToastData TD = Toasts[ 0 ];
                     Toasts.RemoveAt( 0 );
+                    return TD;
                 }
-                return TD;
             }
             return null;
         }
