@@ -8,7 +8,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 [ -f "$here/build/wnersa.exe" ] || dotnet build "$here/Norvevo.slnx"
 mkdir -p "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/explorer"
 mkdir -p "$HOME/.config/Whatsnewer/_InternalFiles" "$HOME/Favorites"
-cp "$here"/008_NorvevoStandAlone/InternalFiles/*.htm "$HOME/.config/Whatsnewer/_InternalFiles/"
+cp "$here"/NorvevoStandAlone/InternalFiles/*.htm "$HOME/.config/Whatsnewer/_InternalFiles/"
 cd "$here/build"
 # Mono names every other Mono process after the runtime's file, so the program's single-instance
 # check sees the first program only where the runtime runs under a copy named wnersa.
