@@ -28,15 +28,15 @@ public class FavTreeNodeData {
 		if (HistoryData.HistoryList.Contains (URL)  ||  
 			HistoryData.HistoryList.Contains (data.RedirectedURL)  ) {
 			
-			// 1900-01-01 marks no visit and loses to any real one. Each entry is read once, as a
+			// NeverTime marks no visit and loses to any real one. Each entry is read once, as a
 			// reload on another thread may clear the table after the check above.
-			DateTime dtHistory = new DateTime (1900, 1, 1);
+			DateTime dtHistory = InternetShortcutData.NeverTime;
 			HistoryData.VisitData hData = HistoryData.HistoryList[URL] as HistoryData.VisitData;
 			if (hData != null) {
 				dtHistory = hData.VisitDateTime;
 			}
 	
-			DateTime dtHistory2 = new DateTime (1900, 1, 1);
+			DateTime dtHistory2 = InternetShortcutData.NeverTime;
 			HistoryData.VisitData hData2 = (data.RedirectedURL != "") ? HistoryData.HistoryList[data.RedirectedURL] as HistoryData.VisitData : null;
 			if (hData2 != null) {
 				dtHistory2 = hData2.VisitDateTime;

@@ -179,9 +179,9 @@ namespace FavCommonData
             {
                 try
                 {
-                    using (BinaryWriter br = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "History.dat", FileMode.Create)))
+                    using (BinaryWriter bw = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "History.dat", FileMode.Create)))
                     {
-                        br.Write(Result);
+                        bw.Write(Result);
                     }
                     break;
                 }

@@ -47,9 +47,9 @@ namespace FavCommonData
                             int Addresses = br.ReadInt32();
                             for (int i = 0; i < Addresses; i++)
                             {
-                                string NodePathname = br.ReadString();
                                 string Feedurl = br.ReadString();
-                                SyntheticFeeds.Add(NodePathname, Feedurl);
+                                string NodePathname = br.ReadString();
+                                SyntheticFeeds.Add(Feedurl, NodePathname);
                             }
                         }
                         return;
@@ -79,14 +79,14 @@ namespace FavCommonData
                     {
                         // FileMode.Create truncates any earlier file. The layout matches Load: an
                         // Int32 count, then pairs of length-prefixed strings.
-                        using (BinaryWriter br = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "SyntheticFeeds.dat", FileMode.Create)))
+                        using (BinaryWriter bw = new BinaryWriter(File.Open(SystemData.ApplicationDataPath + "SyntheticFeeds.dat", FileMode.Create)))
                         {
-                            br.Write(SyntheticFeeds.Count);
-                            foreach (string NodePathname in SyntheticFeeds.Keys)
+                            bw.Write(SyntheticFeeds.Count);
+                            foreach (string Feedurl in SyntheticFeeds.Keys)
                             {
-                                string Feedurl = SyntheticFeeds[NodePathname] as string;
-                                br.Write(NodePathname);
-                                br.Write(Feedurl);
+                                string NodePathname = SyntheticFeeds[Feedurl] as string;
+                                bw.Write(Feedurl);
+                                bw.Write(NodePathname);
                             }
                         }
                         return;

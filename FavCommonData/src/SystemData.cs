@@ -82,9 +82,9 @@ namespace FavCommonData
         /// </summary>
         public static bool IsServiceActive()
         {
-            IntPtr WindowsError
+            IntPtr ServiceWindow
                 = NativeCallsHelper.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, ProgramTitle + " " + Version);
-            if (WindowsError != IntPtr.Zero)
+            if (ServiceWindow != IntPtr.Zero)
             {
                 return true;
             }
@@ -93,9 +93,9 @@ namespace FavCommonData
 
         public static bool IsServicePaused()
         {
-            IntPtr WindowsError
+            IntPtr ServiceWindow
                 = NativeCallsHelper.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, ProgramTitle + " " + Version + " - paused");
-            if (WindowsError != IntPtr.Zero)
+            if (ServiceWindow != IntPtr.Zero)
             {
                 return true;
             }
