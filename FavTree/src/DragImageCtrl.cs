@@ -17,7 +17,7 @@ namespace FavTree
 		private string m_prvText;
 		private Color m_prvTextColor;
 		private Size m_prvCursorOffset;
-		private float m_prvOpacity = (float)1.0;
+		private float m_prvOpacity = 1.0F;
 
 
 		/// <summary> 

@@ -169,9 +169,9 @@ namespace FavTree
 							}
 							case FavButtonStatus.ButtonDown:
 							{
-								Pen graypen = new Pen(Color.FromArgb(254, 105, 24));
-								gr.DrawRectangle(graypen, GraphRect);
-								graypen.Dispose();
+								Pen orangepen = new Pen(Color.FromArgb(254, 105, 24));
+								gr.DrawRectangle(orangepen, GraphRect);
+								orangepen.Dispose();
 								break;
 							}
 							case FavButtonStatus.ButtonUp:

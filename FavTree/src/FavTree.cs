@@ -190,8 +190,8 @@ namespace FavTree
 
 		private Cursor ArrowCursor = new Cursor(Cursors.Arrow.CopyHandle());
 
-		private Font NormalFont = new Font("Tahoma", (float)11, FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
-		private Font InactiveFont = new Font("Tahoma", (float)11, FontStyle.Italic, System.Drawing.GraphicsUnit.Pixel);
+		private Font NormalFont = new Font("Tahoma", 11F, FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+		private Font InactiveFont = new Font("Tahoma", 11F, FontStyle.Italic, System.Drawing.GraphicsUnit.Pixel);
 
 		#endregion Internal Data
 
@@ -499,9 +499,7 @@ namespace FavTree
 		/// </summary>
 		private int GetNodeGroupBottom(TreeNode Node)
 		{
-			int LowestFoundBottom = 0;
-			LowestFoundBottom = GetNodeGroupBottomLevel(Node, LowestFoundBottom);
-			return LowestFoundBottom;
+			return GetNodeGroupBottomLevel(Node, 0);
 		}
 
 		private int GetNodeGroupBottomLevel(TreeNode Node, int LowestFoundBottom)
@@ -1391,7 +1389,7 @@ namespace FavTree
 
 		#endregion Interface Definition and Execution
 
-		#region cross parts
+		#region Drawing and Drag State
 
 		private System.Drawing.Drawing2D.PathGradientBrush FolCenterBrush;
 		private System.Drawing.Drawing2D.PathGradientBrush FolCenterHighlightBrush;
@@ -1403,6 +1401,6 @@ namespace FavTree
 		private bool PaintDropPlaceLine = false;
 		private System.Windows.Forms.TreeNode DropToParentExpand;
 
-		#endregion cross parts
+		#endregion Drawing and Drag State
 	}
 }
