@@ -398,7 +398,7 @@ namespace FavUIControl
 
 		private void OnNodeRenamed(object sender, FavTree.FavTree.FavTreeEventArgs e)
 		{
-			m_FavoriteSyncronizer.NodeRenamed(e.Node, (string)e.NewText);
+			m_FavoriteSyncronizer.NodeRenamed(e.Node, e.NewText);
 			HandleContentPropChange();
 		}
 
@@ -499,7 +499,7 @@ namespace FavUIControl
 
 			try
 			{
-				DirectoryInfo Dir = Directory.CreateDirectory(PathToFavDir);
+				Directory.CreateDirectory(PathToFavDir);
 			}
 			catch( System.Exception )
 			{
@@ -628,19 +628,17 @@ namespace FavUIControl
 				InternetShortcutData Inet = Store.SpecificData as InternetShortcutData;
 				if ( Inet.Alerted )
 				{
-					// The fixed date is the fallback when a URL has no history entry, so an
+					// NeverTime is the fallback when a URL has no history entry, so an
 					// unvisited address cannot clear an alert unless the alert time is even
 					// earlier.
-					DateTime JustTime = new DateTime(1900, 01, 01);
-
-					DateTime MainTimestamp = JustTime;
+					DateTime MainTimestamp = InternetShortcutData.NeverTime;
 					if ( HistoryData.HistoryList.Contains(Store.URL) )
 					{
 						HistoryData.VisitData PreSaveData = HistoryData.HistoryList[Store.URL] as HistoryData.VisitData;
 						MainTimestamp = PreSaveData.VisitDateTime;
 					}
 
-					DateTime AltTimestamp = JustTime;
+					DateTime AltTimestamp = InternetShortcutData.NeverTime;
 					if ( Inet.RedirectedURL != "" && HistoryData.HistoryList.Contains(Inet.RedirectedURL) )
 					{
 						HistoryData.VisitData PreSaveData = HistoryData.HistoryList[Inet.RedirectedURL] as HistoryData.VisitData;
@@ -906,7 +904,7 @@ namespace FavUIControl
 			m_Watcher.Pause();
 			ServiceStatusLabel.Visible = true;
 
-			((FavTree.FavTree)(object)m_FavoriteSyncronizer.m_Tree).ForceRefresh(false);
+			((FavTree.FavTree)m_FavoriteSyncronizer.m_Tree).ForceRefresh(false);
 		}
 		
 		public void ResumeWatching()
@@ -914,7 +912,7 @@ namespace FavUIControl
 			m_Watcher.Resume();
 			ServiceStatusLabel.Visible = false;
 
-			((FavTree.FavTree)(object)m_FavoriteSyncronizer.m_Tree).ForceRefresh(true);
+			((FavTree.FavTree)m_FavoriteSyncronizer.m_Tree).ForceRefresh(true);
 		}
 
 		public bool CheckForNews()
@@ -971,7 +969,7 @@ namespace FavUIControl
 			if( SystemData.IsServiceActive() )
 			{
 				ServiceStatusLabel.Visible = false;
-				((FavTree.FavTree)(object)m_FavoriteSyncronizer.m_Tree).ForceRefresh(true);
+				((FavTree.FavTree)m_FavoriteSyncronizer.m_Tree).ForceRefresh(true);
 			}
 			else
 			{
@@ -987,7 +985,7 @@ namespace FavUIControl
 				}
 				ServiceStatusLabel.Visible = true;
 
-				((FavTree.FavTree)(object)m_FavoriteSyncronizer.m_Tree).ForceRefresh(false);
+				((FavTree.FavTree)m_FavoriteSyncronizer.m_Tree).ForceRefresh(false);
 			}
 	    }
 
