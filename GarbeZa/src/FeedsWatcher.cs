@@ -88,7 +88,7 @@ namespace GarbeZa
                             // For any other period, the hour count comes from the first
                             // '_'-separated part of the enum's text. That part must parse as an
                             // integer, or Convert.ToInt32 throws FormatException.
-                            String[] Temp = ( ( PeriodicallyPeriods )ISD.Scheduling.PeriodicallyPeriod ).ToString().Split( new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries );
+                            String[] Temp = ISD.Scheduling.PeriodicallyPeriod.ToString().Split( new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries );
                             int NumHours = Convert.ToInt32( Temp[ 0 ] );
                             CheckInterval = new TimeSpan( NumHours, 0, 0 );
                             break;
@@ -652,7 +652,7 @@ namespace GarbeZa
             {
                 // Before a document exists, or for one that is not HTML, this throws too.
                 IHTMLDocument3 iht3 = WatchBrowser.Document.DomDocument as IHTMLDocument3;
-                IHTMLElement2 ihe = ( object )iht3.documentElement as IHTMLElement2;
+                IHTMLElement2 ihe = iht3.documentElement as IHTMLElement2;
                 ihe.doScroll( "up" );
                 b = true;
             }
