@@ -227,10 +227,10 @@ namespace NorvevoBHO
             if (HistoryData.HistoryList.Contains(URL) || 
                 HistoryData.HistoryList.Contains(FavSpecData.RedirectedURL))
             {                
-                // The 1900 default only serves as a floor. It stands in when one of the two
+                // NeverTime only serves as a floor. It stands in when one of the two
                 // addresses has no history entry, so the other address's visit time wins the
                 // comparison below.
-                DateTime LocalVisitTime = new DateTime(1900, 1, 1);
+                DateTime LocalVisitTime = InternetShortcutData.NeverTime;
                 if (HistoryData.HistoryList.Contains(URL))
                 {
                     HistoryData.VisitData hdata = 
@@ -238,7 +238,7 @@ namespace NorvevoBHO
                     LocalVisitTime = hdata.VisitDateTime;
                 }
 
-                DateTime RedirectedVisitTime = new DateTime(1900, 1, 1);
+                DateTime RedirectedVisitTime = InternetShortcutData.NeverTime;
                 if (FavSpecData.RedirectedURL != "" && 
                     HistoryData.HistoryList.Contains(FavSpecData.RedirectedURL))
                 {
@@ -500,9 +500,9 @@ namespace NorvevoBHO
         private bool IsWindowVisible(IntPtr hWnd)
         {
             uint dwStyle = NativeCallsHelper.GetWindowLong(hWnd, NativeCallsHelper.GWL_STYLE);
-            // 0x10000000 is the Win32 WS_VISIBLE style bit. It is tested alone, without regard to
-            // whether the parent windows are visible.
-            uint flag = (uint)0x10000000;
+            // The WS_VISIBLE style bit is tested alone, without regard to whether the parent
+            // windows are visible.
+            uint flag = (uint)WindowStyles.WS_VISIBLE;
             if ((dwStyle & flag) == flag)
                 return true;
             else
