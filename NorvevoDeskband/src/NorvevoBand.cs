@@ -399,8 +399,8 @@ protected static extern int HtmlHelp(int caller, string file,
 
 	private bool RunExistingIE7Bar(int Message)
 	{
-		// 2 is GA_ROOT, the top-level browser window that the tab windows hang under.
-		uint AncestorClass = 2; /*Ancestor window*/
+		// GA_ROOT gives the top-level browser window that the tab windows hang under.
+		uint AncestorClass = NativeCallsHelper.GA_ROOT;
 		IntPtr hwnd;
 		IntPtr tid = IntPtr.Zero;
 		IntPtr hchild;
@@ -459,7 +459,7 @@ protected static extern int HtmlHelp(int caller, string file,
 
 	private bool RunExistingIE8Bar(int Message)
 	{
-		uint AncestorClass = 2; /*Ancestor window*/
+		uint AncestorClass = NativeCallsHelper.GA_ROOT;
 		IntPtr frame = IntPtr.Zero;
 		IntPtr hchild;
 		bool BarFound = false;
